@@ -868,6 +868,10 @@ namespace PELDERIX.Library.DataAccess
         {
             Transaction(strSQL, Parameters, false, "");
         }
+        public int Transaction(string strSQL, System.Data.IDataParameter[] Parameters, bool IsCommit)
+        {
+            return Transaction(strSQL, Parameters, IsCommit, "");
+        }
         /// <summary>
         ///  執行交易
         /// </summary>

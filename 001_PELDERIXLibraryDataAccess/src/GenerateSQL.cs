@@ -350,8 +350,8 @@ using System.Collections;
 				Indx = NameList.ParameterName.IndexOf(",");
 				if (Indx >= 0)
 				{
-					WhereList.AppendFormat("{0} {1} {2} and ",NameList.ParameterName.Substring(1,Indx),NameList.ParameterName.Substring(Indx+1),NameList.ParameterName.Substring(0,Indx-1));
-					NameList.ParameterName = NameList.ParameterName.Substring(0,Indx-1);
+					WhereList.AppendFormat("{0} {1} {2} and ",NameList.ParameterName.Substring(1,Indx-1),NameList.ParameterName.Substring(Indx+1),NameList.ParameterName.Substring(0,Indx));
+					NameList.ParameterName = NameList.ParameterName.Substring(0,Indx);
 				}
 				else
 				{

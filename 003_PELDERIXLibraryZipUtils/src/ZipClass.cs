@@ -63,14 +63,14 @@ namespace PELDERIX.Library.ZipUtils
         {
             FileStream fsIn = File.OpenRead(strSrcFileName);
             FileStream fsOut = File.Create(strDescFileName);
-            BZip2.Compress(fsIn, fsOut, 4096);
+            BZip2.Compress(fsIn, fsOut, true, 4096);
         }
 
         public void DecompressFile(string strDescFileName, string strSrcFileName)
         {
             FileStream fsIn = File.OpenRead(strSrcFileName);
             FileStream fsOut = File.Create(strDescFileName);
-            BZip2.Decompress(fsIn, fsOut);
+            BZip2.Decompress(fsIn, fsOut, true);
         }
 
         int CompressFolder(string argBasePath, bool argRecursive, string argSearchPattern)
