@@ -492,7 +492,7 @@ namespace PRSB
             //get 公司匯出帳號
             string strSql = "SELECT ACCTOFF, GIRONO FROM COMPANY ";
             DataAccessBase ObjDb = new DataAccessBase();
-            DataTable dt1 = ObjDb.RunSQL(strSql, "Table1");
+            DataTable dt1 = ObjDb.RunSQL(strSql, "Table1", "default");
             string AcctOff = PRSB_LIB.GetStringValue(dt1.Rows[0]["ACCTOFF"]);
             string GiroNo = PRSB_LIB.GetStringValue(dt1.Rows[0]["GIRONO"]);
             //get 薪資資料

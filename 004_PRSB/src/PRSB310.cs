@@ -239,7 +239,7 @@ namespace PRSB
                         PdfContentByte directContentUnder = writer.DirectContentUnder;
                         directContentUnder.BeginText();
                         directContentUnder.SetFontAndSize(font, 36f);
-                        directContentUnder.SetRGBColorFill(0x98, 0xfd, 0);
+                        directContentUnder.SetRgbColorFill(0x98, 0xfd, 0);
                         // There are two diagonal runs, starting at (206,802) and (30,420). Each
                         // character moves 50 right and 58 down, so the 8-character default text in
                         // the first run ends at (556,396).
