@@ -829,6 +829,8 @@ namespace PRSB
 						new OleDbParameter("@PAYDAY", strSelectedDate),
 						new OleDbParameter("@EMPNO", MonthTable.Rows[0][1])
 					};
+					// OLE DB binds by position: pass only the fields the SET clause names.
+					objPara2=Array.FindAll(objPara2, p => p.Value.ToString()!="");
 					objData.RunSQL(strUpdateCmd, "UpdateTable", objPara2);	
 					objData.Transaction(null, null, true, "default");
 					if(objData.ErrorMsg!="")
