@@ -545,7 +545,7 @@ namespace PRSB
                     }
                     if (errFormatList.Count != 0)
                     {
-                        message += "\n\n無此員工編號：";
+                        message += "\n\n員工姓名或立帳局號或存簿帳號與員工基本資料不同的員工編號：";
                         for (int i = 0; i < errFormatList.Count; i++)
                         {
                             message = message + separator + errFormatList[i];
@@ -554,7 +554,7 @@ namespace PRSB
                     }
                     if (unExistList.Count != 0)
                     {
-                        message += "\n\n員工姓名或立帳局號或存簿帳號與員工基本資料不同的員工編號：";
+                        message += "\n\n無此員工編號：";
                         separator = "";
                         int num = 0;
                         while (num < unExistList.Count)
