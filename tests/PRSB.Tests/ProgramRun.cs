@@ -101,7 +101,8 @@ namespace PRSB.Tests
     /// <summary>
     /// Answers the program's modal dialogs from the message loop they run: message boxes get the
     /// queued DialogResult (OK when none is queued), the input box gets the queued text (null
-    /// cancels). What each message box said is kept in Messages.
+    /// cancels), Mono's print and file dialogs get their OK/Save button pressed (a queued string is
+    /// first typed as the file name; null cancels). What each message box said is kept in Messages.
     /// </summary>
     sealed class Dialogs : IDisposable
     {
@@ -127,9 +128,11 @@ namespace PRSB.Tests
                     Messages.Add((string)text.GetValue(form));
                     form.DialogResult = answer is DialogResult ? (DialogResult)answer : DialogResult.OK;
                 }
-                else if (answer is FileDialog)
+                else if (form.GetType().DeclaringType == typeof(CommonDialog))
                 {
-                    continue;
+                    object dialog = form.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                    if (answer is string) ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = (string)answer;
+                    if (answer == null) form.DialogResult = DialogResult.Cancel; else form.AcceptButton.PerformClick();
                 }
                 else
                 {
