@@ -700,14 +700,10 @@ namespace PRSB.Library
         }
 
         /// <summary>
-        /// security.xml 路徑：false 為程式目錄下的 security.xml，true 為目前 appSettings PELDERIX_Library_Security 的值
+        /// security.xml 路徑：程式目錄下的 security.xml（程式只以 false 呼叫）
         /// </summary>
         public static string GetSecurityFilePath(bool fromConfig)
         {
-            if (fromConfig)
-            {
-                return ConfigurationManager.AppSettings["PELDERIX_Library_Security"] ?? "";
-            }
             return Path.Combine(Application.StartupPath, "security.xml");
         }
 
