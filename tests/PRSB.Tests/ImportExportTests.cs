@@ -23,6 +23,7 @@ namespace PRSB.Tests
 
         public ImportExportTests()
         {
+            ProgramRun.CloseScreens();
             Directory.CreateDirectory(dir);
             ProgramRun.NewDatabase("INSERT INTO EMPLOYEE (EMPNO, EMPNAME, IDNO, TELNO, ACCTOFF, ACCTNO, ADDRESS, QUITDAY) VALUES "
                 + "('E01', '王小明', 'A123456789', '0223456789', '0001234', '1234567', '台北市中正區', ''), "

@@ -18,6 +18,7 @@ namespace PRSB.Tests
     {
         public LoginTests()
         {
+            ProgramRun.CloseScreens();
             ProgramRun.NewDatabase();
         }
 

@@ -30,6 +30,23 @@ namespace PRSB.Tests
             prsb::System.Data.OleDb.OleDbFactory.Register();
         }
 
+        /// <summary>
+        /// Each test starts on a clean screen: windows an earlier test left open or pending (a
+        /// BeginInvoke'd PRSB310) are closed, their closing questions answered with OK (not Yes).
+        /// </summary>
+        public static void CloseScreens()
+        {
+            using (new Dialogs())
+            {
+                Application.DoEvents();
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    form.Close();
+                }
+            }
+            PRSB005.Win201 = PRSB005.Win205 = PRSB005.Win215 = PRSB005.Win310 = PRSB005.Win501 = PRSB005.Win510 = false;
+        }
+
         /// <summary>A new working database: the schema with its blank COMPANY row and the administrator, plus the given SQL.</summary>
         public static void NewDatabase(params string[] sql)
         {

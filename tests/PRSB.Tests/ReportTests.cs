@@ -16,6 +16,7 @@ namespace PRSB.Tests
     {
         public ReportTests()
         {
+            ProgramRun.CloseScreens();
             // 1150105 mixes codes A1/A2/Null and holds a zero-pay and a deleted row; 1150201 has one code;
             // 1150301 has eighty DETAIL groups, a report of several pages.
             ProgramRun.NewDatabase(

@@ -31,6 +31,7 @@ namespace PRSB.Tests
 
         public RestoreTests()
         {
+            ProgramRun.CloseScreens();
             ProgramRun.NewDatabase();
             ProgramRun.MakeDatabase(Path.Combine(Tmp, "PRSBTMP.MDB"), Schema + "DELETE FROM COMPANY; DELETE FROM [PASSWORD];");
             Directory.CreateDirectory(dir);

@@ -16,7 +16,7 @@ namespace PRSB.Tests
 
         public SalaryTests()
         {
-            PRSB005.Win201 = PRSB005.Win215 = PRSB005.Win310 = false;
+            ProgramRun.CloseScreens();
             ProgramRun.NewDatabase("UPDATE COMPANY SET ACCTOFF = '1234', GIRONO = '5678901'",
                 "INSERT INTO EMPLOYEE (EMPNO, EMPNAME, IDNO, ACCTOFF, ACCTNO, QUITDAY) VALUES ('E01', '王一', 'A100000001', '1111', '2222', ''), " +
                 "('E02', '陳二', 'B200000002', '3333', '4444', ''), ('E03', '林三', 'B200000002', '5555', '6666', ''), ('E04', '張四', 'C300000003', '7777', '8888', '1000101')",
