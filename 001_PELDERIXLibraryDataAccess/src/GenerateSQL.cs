@@ -120,7 +120,9 @@ using System.Collections;
 				Parameters=(System.Data.Common.DbParameter[])ParameterList.ToArray(typeof(System.Data.Common.DbParameter)) ;
 				System.Data.Common.DbParameter[] WhereParameters = (System.Data.Common.DbParameter[])Where.ToArray(typeof(System.Data.Common.DbParameter));
 				SQL = GenerateUpdateWhereSQL(DbTableName, Parameters, WhereParameters);
-				WhereParameters.CopyTo(Parameters,0);
+				// The SET values first, then the WHERE values, in the order of the SQL's placeholders.
+				ParameterList.AddRange(WhereParameters);
+				Parameters=(System.Data.Common.DbParameter[])ParameterList.ToArray(typeof(System.Data.Common.DbParameter));
 			}
 
 			return Parameters;
@@ -282,6 +284,10 @@ using System.Collections;
 
 			foreach (FieldCondition FieldNameList in SelectConditionList)		
 			{
+				if (WhereList.Length > 0)
+				{
+					WhereList.Append(" and");
+				}
 				if (FieldNameList.AddQuote)
 				{
 					string QuotedKeyWord = FieldNameList.KeyWord == null ? null : FieldNameList.KeyWord.Replace("'", "''");

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.IO;
+using System.Linq;
 using Mono.Data.Sqlite;
 using PELDERIX.Library.DataAccess;
 using Xunit;
@@ -135,7 +136,27 @@ namespace PRSB.Tests
             Assert.Equal("delete from EMP where EMPNO = @EMPNO  ", GenerateSQL.GenerateDeleteSQL("EMP", new IDataParameter[] { Param("@EMPNO", "005") }));
 
             var cond = new[] { new FieldCondition("NAME", "=", "O'Neil", true), new FieldCondition("PAY", ">", "1", false) };
-            Assert.Equal(" NAME = 'O''Neil' PAY > 1", GenerateSQL.GenerateCondition(cond));
+            Assert.Equal(" NAME = 'O''Neil' and PAY > 1", GenerateSQL.GenerateCondition(cond));
+        }
+
+        [Fact]
+        public void GenerateUpdateRunsOnTheOleDbStandInWithTheKeyLast()
+        {
+            ProgramRun.NewDatabase("INSERT INTO EMPLOYEE (EMPNO, EMPNAME, NETPAY) VALUES ('E01', 'Amy', 100), ('E02', 'Ben', 200)");
+            var db = new DataAccessBase();
+            DataTable table = db.RunSQL("SELECT EMPNAME, NETPAY, EMPNO FROM EMPLOYEE WHERE EMPNO = 'E01'", "EMPLOYEE", "default");
+            table.Columns["EMPNO"].Unique = true;
+            table.Rows[0]["EMPNAME"] = "Ann";
+            table.Rows[0]["NETPAY"] = 150;
+
+            string sql = null;
+            DbParameter[] ps = GenerateSQL.GenerateUpdate("EMPLOYEE", table.Rows[0], "System.Data.OleDb", ref sql);
+            Assert.Equal("update EMPLOYEE set  EMPNAME = @EMPNAME, NETPAY = @NETPAY, EMPNO = @EMPNO where EMPNO = @EMPNO ", sql);
+            Assert.Equal(new[] { "@EMPNAME", "@NETPAY", "@EMPNO", "@EMPNO" }, ps.Select(p => p.ParameterName));
+            int rows;
+            db.RunSQL(sql, out rows, "default", ps);
+            Assert.Equal(1, rows);
+            Assert.Equal("E01 Ann 150;E02 Ben 200", string.Join(";", ProgramRun.Query("SELECT EMPNO, EMPNAME, NETPAY FROM EMPLOYEE ORDER BY EMPNO").Select(r => string.Join(" ", r))));
         }
 
         static int Count(string empNo)
