@@ -23,10 +23,10 @@ namespace PELDERIX.Library.ZipUtils
 
             if (argIncludeRoot)
             {
-                m_strRemovePath = m_strRemovePath.TrimEnd(new char[] { '\\' });
-                // Keeps everything up to the last backslash, so "C:\data\docs\" becomes "C:\data\"
-                // and the folder name itself stays in the stripped path.
-                m_strRemovePath = m_strRemovePath.Substring(0, m_strRemovePath.LastIndexOf("\\") + 1);
+                m_strRemovePath = m_strRemovePath.TrimEnd(new char[] { '\\', '/' });
+                // Keeps everything up to the last separator, so "C:\data\docs\" becomes "C:\data\"
+                // and the folder name itself stays in the entry names.
+                m_strRemovePath = m_strRemovePath.Substring(0, m_strRemovePath.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
             }
 
             fsZipFile = File.Create(argZipFileName);
@@ -43,6 +43,7 @@ namespace PELDERIX.Library.ZipUtils
         public void CompressFiles(string argZipFileName, string[] argFiles)
         {
             int filesCount = 0;
+            m_strRemovePath = "";
 
             fsZipFile = File.Create(argZipFileName);
             zosStream = new ZipOutputStream(fsZipFile);
@@ -104,7 +105,12 @@ namespace PELDERIX.Library.ZipUtils
 
         private void AddFolder(string argFolderName)
         {
-            // A trailing '/' marks a ZIP entry as a directory; an empty name becomes "/".
+            argFolderName = EntryName(argFolderName);
+            // The folder compressed without its root is the archive itself and has no entry.
+            if (argFolderName.Length == 0)
+                return;
+
+            // A trailing '/' marks a ZIP entry as a directory.
             if (!((argFolderName.Length != 0) && argFolderName.EndsWith("/")))
                 argFolderName += '/';
 
@@ -120,8 +126,14 @@ namespace PELDERIX.Library.ZipUtils
             // count them.
             if (File.Exists(argFileName))
             {
-                AddFileSeekableOutput(argFileName, argFileName, argBufferSize);
+                AddFileSeekableOutput(argFileName, EntryName(argFileName), argBufferSize);
             }
+        }
+
+        // The entry name is the path less m_strRemovePath, with no leading separator.
+        string EntryName(string argPath)
+        {
+            return argPath.Substring(m_strRemovePath.Length).TrimStart(new char[] { '\\', '/' });
         }
 
 

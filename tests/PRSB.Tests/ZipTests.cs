@@ -43,26 +43,34 @@ namespace PRSB.Tests
         }
 
         [Fact]
-        public void CompressDirectoryAddsFilesThenFolderEntries()
+        public void CompressDirectoryNamesEntriesFromTheFolderOrItsRoot()
         {
+            string data = Path.Combine(dir, "data");
             string zip = Path.Combine(dir, "dir.zip");
-            new ZipClass().CompressDirectory(zip, Path.Combine(dir, "data"), true, false);
-            string data = ZipEntry.CleanName(Path.Combine(dir, "data"));
-            Assert.Equal(new[] { data + "/a.txt", data + "/", data + "/sub/b.txt", data + "/sub/" }, Entries(zip));
-            Assert.Equal(new string('b', 20000), Read(zip, data + "/sub/b.txt"));
+            // Mono's paths and the code's backslash ones (MONO_IOMAP), each with and without a trailing separator.
+            foreach (string folder in new[] { data, data + "/", data.Replace('/', '\\'), data.Replace('/', '\\') + "\\" })
+            {
+                new ZipClass().CompressDirectory(zip, folder, true, false);
+                Assert.Equal(new[] { "a.txt", "sub/b.txt", "sub/" }, Entries(zip));
+                new ZipClass().CompressDirectory(zip, folder, true, true);
+                Assert.Equal(new[] { "data/a.txt", "data/", "data/sub/b.txt", "data/sub/" }, Entries(zip));
+            }
+            Assert.Equal(new string('b', 20000), Read(zip, "data/sub/b.txt"));
 
-            string flat = Path.Combine(dir, "flat.zip");
-            new ZipClass().CompressDirectory(flat, Path.Combine(dir, "data"), false, false);
-            Assert.Equal(2, Entries(flat).Length);
+            new ZipClass().CompressDirectory(zip, data, false, false);
+            Assert.Equal(new[] { "a.txt" }, Entries(zip));
         }
 
         [Fact]
-        public void CompressFilesSkipsMissingFiles()
+        public void CompressFilesKeepsFullPathsAndSkipsMissingFiles()
         {
             string zip = Path.Combine(dir, "files.zip");
             string a = Path.Combine(dir, "data", "a.txt");
-            new ZipClass().CompressFiles(zip, new[] { a, Path.Combine(dir, "missing.txt") });
-            Assert.Equal("alpha", Read(zip, Assert.Single(Entries(zip))));
+            var zipper = new ZipClass();
+            zipper.CompressDirectory(Path.Combine(dir, "dir.zip"), Path.Combine(dir, "data"), true, false);
+            zipper.CompressFiles(zip, new[] { a, Path.Combine(dir, "missing.txt") });
+            Assert.Equal(ZipEntry.CleanName(a), Assert.Single(Entries(zip)));
+            Assert.Equal("alpha", Read(zip, ZipEntry.CleanName(a)));
         }
 
         [Fact]
