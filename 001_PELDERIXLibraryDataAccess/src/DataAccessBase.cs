@@ -365,7 +365,8 @@ namespace PELDERIX.Library.DataAccess
                 }
                 finally
                 {
-                    command.Dispose();
+                    // command is still null when BuildIntCommand throws.
+                    if (command != null) command.Dispose();
                     CloseDB();
                 }
             }
@@ -387,9 +388,9 @@ namespace PELDERIX.Library.DataAccess
                 }
                 catch (Exception ex)
                 {
-                    command.Dispose();
+                    if (command != null) command.Dispose();
                     CloseDB();
-                    SetExLog(ex, command.CommandText, Parameters, true);
+                    SetExLog(ex, StoredProcName, Parameters, true);
                 }
             }
             return result;
@@ -420,7 +421,7 @@ namespace PELDERIX.Library.DataAccess
                     // Null marks a failure; a query that succeeds with no rows returns an empty
                     // table.
                     result = null;
-                    SetExLog(ex, Da.SelectCommand.CommandText, Parameters, true);
+                    SetExLog(ex, StoredProcName, Parameters, true);
                 }
                 finally
                 {
@@ -453,7 +454,7 @@ namespace PELDERIX.Library.DataAccess
                     // On failure the caller's DataSet reference is replaced with null, so callers
                     // must check it before use.
                     Ds = null;
-                    SetExLog(ex, Da.SelectCommand.CommandText, Parameters, true);
+                    SetExLog(ex, StoredProcName, Parameters, true);
                 }
                 finally
                 {
@@ -638,7 +639,7 @@ namespace PELDERIX.Library.DataAccess
                 catch (Exception ex)
                 {
                     result = null;
-                    SetExLog(ex, Da.SelectCommand.CommandText, Parameters, false);
+                    SetExLog(ex, strSQL, Parameters, false);
                 }
                 finally
                 {
@@ -775,7 +776,7 @@ namespace PELDERIX.Library.DataAccess
                 }
                  catch (Exception ex)
                  {
-                     command.Dispose();
+                     if (command != null) command.Dispose();
                      CloseDB();
                      SetExLog(ex, strSQL, Parameters, false);
                  }
@@ -1015,7 +1016,7 @@ namespace PELDERIX.Library.DataAccess
                 {
                     // Builds one "name = value" line per parameter plus a final "SQL Code = ..."
                     // line, so two parameters give a three-element array.
-                    ErrMsg[i] = string.Format("{0} = {1}", Parameters[i].ParameterName, Parameters[i].Value.ToString());
+                    ErrMsg[i] = string.Format("{0} = {1}", Parameters[i].ParameterName, Convert.ToString(Parameters[i].Value));
                 }
                 ErrMsg[Parameters.Length] = "SQL Code = " + strSQL;
                 SetLogData(Ex, ErrMsg);

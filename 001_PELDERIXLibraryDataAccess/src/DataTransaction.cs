@@ -99,7 +99,10 @@ namespace PELDERIX.Library.DataAccess
 
 			try
 			{
-				this.CreateCommand(strSQL,Conn,Trans).ExecuteNonQuery();
+				using (DbCommand command=this.CreateCommand(strSQL,Conn,Trans))
+				{
+					command.ExecuteNonQuery();
+				}
 				if (Commit)
 				{
 					this.Trans.Commit();
@@ -110,6 +113,8 @@ namespace PELDERIX.Library.DataAccess
 			catch(Exception e)
 			{
 				this.Trans.Rollback();
+				// Closed, so the next AddTransaction opens the connection and begins a new transaction.
+				this.Conn.Close();
 				Console.WriteLine(e);
 				return false;
 			}		

@@ -90,6 +90,26 @@ namespace PRSB.Tests
 
             Assert.Equal(-1, db.Transaction("lib", new[] { "DELETE FROM EMP WHERE EMPNO='002'", "INSERT INTO NOPE VALUES (1)" }));
             Assert.Equal(1, Count("002"));
+
+            // A parameter without a value is logged as blank.
+            Assert.Equal(-1, db.Transaction("INSERT INTO NOPE VALUES (@X)", new IDataParameter[] { Param("@X", null) }, true, "lib"));
+            Assert.Contains("@X = " + Environment.NewLine, File.ReadAllText(log));
+        }
+
+        [Fact]
+        public void CommandsTheProviderRefusesReturnFailure()
+        {
+            // Mono.Data.Sqlite refuses CommandType.StoredProcedure while the command is built.
+            var db = new DataAccessBase();
+            var ps = new IDataParameter[] { Param("@E", "001") };
+            Assert.Null(db.RunSQL("SELECT NAME FROM EMP WHERE EMPNO=@E", ps, "lib"));
+            Assert.Null(db.RunSQL("SELECT NAME FROM EMP WHERE EMPNO=@E", "T", ps, "lib"));
+            Assert.Null(db.RunProcedure("GET_EMP", ps, "lib"));
+            Assert.Null(db.RunProcedure("GET_EMP", ps, "T", "lib"));
+            int rows;
+            db.RunProcedure("GET_EMP", null, "lib", out rows);
+            Assert.Equal(-1, rows);
+            Assert.Equal(new NotSupportedException().Message, db.ErrorMsg);
         }
 
         [Fact]
@@ -111,8 +131,11 @@ namespace PRSB.Tests
             trans = new DataTransaction(conn, "Mono.Data.Sqlite");
             Assert.True(trans.AddTransaction("UPDATE EMP SET PAY = 9", false));
             Assert.False(trans.AddTransaction("UPDATE NOPE SET X = 1", true));
-            trans.Dispose();
             Assert.Equal(3L, Convert.ToInt64(Scalar("SELECT SUM(PAY) FROM EMP")));
+            // The same object goes on in a new transaction.
+            Assert.True(trans.AddTransaction("UPDATE EMP SET PAY = 5", true));
+            trans.Dispose();
+            Assert.Equal(10L, Convert.ToInt64(Scalar("SELECT SUM(PAY) FROM EMP")));
         }
 
         [Fact]
