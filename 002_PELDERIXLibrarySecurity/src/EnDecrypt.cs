@@ -29,26 +29,30 @@ namespace PELDERIX.Library.Security {
 		/// 字串資料加密
 		/// </summary>
 		public static string Encrypt(string value) { 
-			DESCryptoServiceProvider dp=new DESCryptoServiceProvider();
-			MemoryStream msr=new MemoryStream();
-			CryptoStream cs=new CryptoStream(msr,dp.CreateEncryptor(GetKEY_64, GetIV_64), CryptoStreamMode.Write);
-			StreamWriter tmpWriter=new StreamWriter(cs);
-			tmpWriter.Write(value);
-			tmpWriter.Flush();
-			cs.FlushFinalBlock();
-			msr.Flush();
-			return Convert.ToBase64String(msr.GetBuffer(),0,Convert.ToInt32(msr.Length));
+			using(DESCryptoServiceProvider dp=new DESCryptoServiceProvider()) {
+				MemoryStream msr=new MemoryStream();
+				using(CryptoStream cs=new CryptoStream(msr,dp.CreateEncryptor(GetKEY_64, GetIV_64), CryptoStreamMode.Write)) {
+					StreamWriter tmpWriter=new StreamWriter(cs);
+					tmpWriter.Write(value);
+					tmpWriter.Flush();
+					cs.FlushFinalBlock();
+					msr.Flush();
+					return Convert.ToBase64String(msr.GetBuffer(),0,Convert.ToInt32(msr.Length));
+				}
+			}
 		}
 		/// <summary>
 		/// 字串資料解密
 		/// </summary>
 		public static string Decrypt(string value) {
-			DESCryptoServiceProvider dp=new DESCryptoServiceProvider();
-			byte[] tmp=Convert.FromBase64String(value);
-			MemoryStream msr=new MemoryStream(tmp);
-			CryptoStream cs=new CryptoStream(msr,dp.CreateDecryptor(GetKEY_64, GetIV_64), CryptoStreamMode.Read);
-			StreamReader tmpReader=new StreamReader(cs);
-			return tmpReader.ReadToEnd();
+			using(DESCryptoServiceProvider dp=new DESCryptoServiceProvider()) {
+				byte[] tmp=Convert.FromBase64String(value);
+				MemoryStream msr=new MemoryStream(tmp);
+				CryptoStream cs=new CryptoStream(msr,dp.CreateDecryptor(GetKEY_64, GetIV_64), CryptoStreamMode.Read);
+				using(StreamReader tmpReader=new StreamReader(cs)) {
+					return tmpReader.ReadToEnd();
+				}
+			}
 		}
 	}
 }

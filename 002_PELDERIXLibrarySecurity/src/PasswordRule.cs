@@ -211,10 +211,11 @@ namespace PELDERIX.Library.Security {
 				if(RuleExpr.Length>0) {
 					//基本字元檢查
 					for(int i=0; i<Password.Length; i++) {
-						int Pos=Convert.ToInt32(Convert.ToByte(Password[i]));
+						int Pos=Convert.ToInt32(Password[i]);
 						bool IsCheckChr=false;
 						for(int j=0; j<RuleExpr.Length; j++) {
-							if(Pos>=RuleExpr[j].MinChr && Pos<=RuleExpr[j].MaxChr) {
+							//特殊字元範圍 33-126 不含英文字母
+							if(Pos>=RuleExpr[j].MinChr && Pos<=RuleExpr[j].MaxChr && !(RuleExpr[j].MaxChr==126 && char.IsLetter(Password[i]))) {
 								RuleExpr[j].IsOK=true;
 								IsCheckChr=true;
 								break;

@@ -38,6 +38,13 @@ namespace PRSB.Tests
             Assert.False(PasswordRule.ValidatePassword("Ab1"));       // too short
             Assert.False(PasswordRule.ValidatePassword("Ab12345678")); // too long
             Assert.False(PasswordRule.ValidatePassword("Ab1!"));      // special characters not accepted
+            Assert.False(PasswordRule.ValidatePassword("Ab1密"));     // nor what lies beyond them
+
+            // Special characters required, letters not accepted: a letter is no special character.
+            typeof(PasswordRule).GetField("IsAcceptMixData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(PasswordRule).GetField("IsAcceptSpecialCharData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, (byte)2);
+            Assert.True(PasswordRule.ValidatePassword("12#4"));
+            Assert.False(PasswordRule.ValidatePassword("12a4"));
 
             DataTable history = new DataTable();
             history.Columns.Add("PWD1");
