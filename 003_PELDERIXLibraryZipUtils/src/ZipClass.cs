@@ -32,11 +32,17 @@ namespace PELDERIX.Library.ZipUtils
             fsZipFile = File.Create(argZipFileName);
             zosStream = new ZipOutputStream(fsZipFile);
             zosStream.SetLevel(CompressLevel);
-            CompressFolder(argFolder, argRecursive, "*");
-            // Closing the ZIP stream writes the archive's central directory; the archive is
-            // incomplete until then.
-            zosStream.Close();
-            zosStream = null;
+            try
+            {
+                CompressFolder(argFolder, argRecursive, "*");
+            }
+            finally
+            {
+                // Closing the ZIP stream writes the archive's central directory; the archive is
+                // incomplete until then. It also closes the file when a file cannot be read.
+                zosStream.Close();
+                zosStream = null;
+            }
 
         }
 
@@ -49,14 +55,19 @@ namespace PELDERIX.Library.ZipUtils
             zosStream = new ZipOutputStream(fsZipFile);
             zosStream.SetLevel(CompressLevel);
 
-            foreach (string file in argFiles)
+            try
             {
-                AddFile(file, 8192);
-                filesCount++;
-            } // foreach
-
-            zosStream.Close();
-            zosStream = null;
+                foreach (string file in argFiles)
+                {
+                    AddFile(file, 8192);
+                    filesCount++;
+                } // foreach
+            }
+            finally
+            {
+                zosStream.Close();
+                zosStream = null;
+            }
 
         }
 
