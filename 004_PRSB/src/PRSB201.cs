@@ -540,14 +540,11 @@ namespace PRSB
 
 			//取得最大薪轉日期
 			string strMaxPayDay=GetMaxSalaryDate();
-			// If MONTHPAY has no rows at all, this returns true straight away. Neither the
-			// earlier-date prompt nor the final confirmation is shown.
-			if(strMaxPayDay=="")return true;
 			
 			string strSelectedDate=PRSB_LIB.GetDateString(dtSelectedDate, SystemDateTimeType.ChineseDate);
 			
-			//檢查選取日期是否大於最大日期			
-			if(strSelectedDate.CompareTo(strMaxPayDay)<0)
+			//檢查選取日期是否大於最大日期 (MONTHPAY 無資料時只確認日期)
+			if(strMaxPayDay!="" && strSelectedDate.CompareTo(strMaxPayDay)<0)
 			{
 				if(!PRSB_LIB.ConfirmMessage("最近轉存日期為"+PRSB_LIB.SetDateFormat(strMaxPayDay)+"，您所輸入之日期為"+PRSB_LIB.SetDateFormat(strSelectedDate)+"，是否要新增薪轉資料?"))
 				{
@@ -718,8 +715,8 @@ namespace PRSB
 			PELDERIX.Library.DataAccess.DataAccessBase objData=new DataAccessBase();
 			objData.Transaction(strCmd, objPara, false, "default");
 
-			// InsertMonthPayProcess catches its own exceptions, so failures reach this method only
-			// through objData.ErrorMsg.
+			// An exception in reading or queuing the rows passes on before the commit, so the
+			// delete is not run either.
 			this.InsertMonthPayProcess(MonthTable,objData);//寫入薪資資料
 			objData.Transaction(null, null, true, "default");
 			if(objData.ErrorMsg!="")
@@ -753,6 +750,7 @@ namespace PRSB
 			catch(Exception)
 			{
 				writeToLog("新增每月薪資(多筆)資料發生錯誤");
+				bResult=false;
 			}
 			return bResult;
 		}
@@ -891,6 +889,7 @@ namespace PRSB
 			catch(Exception)
 			{
 				writeToLog("取出每月薪資資料發生錯誤");
+				throw;
 			}
 			return dtResult;
 		}
@@ -1157,10 +1156,9 @@ namespace PRSB
 			catch(Exception)
 			{
 				writeToLog("取得員工編號發生錯誤");
+				return false;
 			}
 
-			// If the query throws, the empty table created above is kept, so the date is treated
-			// as having no existing rows.
 			if(dtEmployeeNo.Rows.Count==0)return true;
 			return PRSB_LIB.ConfirmMessage("該轉存日期已有員工薪資資料，是否刪除原資料?");
 		}
@@ -1241,6 +1239,7 @@ namespace PRSB
 			catch(Exception)
 			{
 				writeToLog("取得上一轉存日資料發生錯誤");
+				throw;
 			}
 			return ldResult;
 		}
@@ -1289,13 +1288,15 @@ namespace PRSB
 							new OleDbParameter("@DELMARK", false)
 						};
 					// Each row is queued with commit false, and the caller commits after the loop.
-					// An exception stops the loop at the failing row.
+					// An exception stops the loop at the failing row and is passed on, so the
+					// caller commits nothing.
 					db.Transaction(strCmd, objPara, false, "default");
 				}
 			}
 			catch(Exception)
 			{
 				writeToLog("寫入資料發生錯誤");
+				throw;
 			}
 		
 		}
@@ -1385,12 +1386,20 @@ namespace PRSB
         }
         private void writeToLog(string msg)
         {
-            FileStream fs = new FileStream(@"C:\LOG\Log.txt", FileMode.OpenOrCreate);
-            StreamWriter s1 = new StreamWriter(fs);
-            s1.Write(msg);
-            s1.Flush();
-            s1.Close();
-            fs.Close();
+            // A log that cannot be written does not stop the caller's own error handling.
+            try
+            {
+                using (FileStream fs = new FileStream(@"C:\LOG\Log.txt", FileMode.Append))
+                {
+                    StreamWriter s1 = new StreamWriter(fs);
+                    s1.WriteLine(msg);
+                    s1.Flush();
+                    s1.Close();
+                }
+            }
+            catch (Exception)
+            {
+            }
         }
 
 	}

@@ -97,6 +97,29 @@ namespace PRSB.Tests
         }
 
         [Fact]
+        public void BatchAndMultiWriteNothingWhenTheEmployeesCannotBeRead()
+        {
+            ProgramRun.Query("INSERT INTO MONTHPAY (PAYDAY, EMPNO, PAYMNTH, NETPAY, TAX, OTHERS, DELMARK, ENCODE) VALUES ('" + Day(2) + "', 'E01', '11401', 999, 9, 9, 0, '12345678')");
+            ProgramRun.Query("ALTER TABLE EMPLOYEE RENAME COLUMN QUITDAY TO QUIT");   // their query fails
+            using (var dialogs = new Dialogs(Yes, Yes, "11412", Yes, "11412"))
+            using (var login = new PRSB001())
+            using (PRSB005 menu = Menu(login))
+            {
+                Form form = Open(menu, "btnBatch");
+                Pick(form, "monthCalendarByBatch", 2);
+                ProgramRun.Click(form, "btnSave");     // replacing the date's rows
+                form.Close();
+                form = Open(menu, "btnMulti");
+                Pick(form, "monthCalendarByMulti", 2);
+                Type(form, "cmbEmpNoStart", "E01 王一"); Type(form, "cmbEmpNoEnd", "E04 張四");
+                ProgramRun.Click(form, "btnSave");
+                Assert.Equal("E01 11401 999 9 9 12345678", Rows(Day(2), "EMPNO, PAYMNTH, NETPAY, TAX, OTHERS, ENCODE"));
+                Assert.StartsWith("請確定您輸入的轉存日期為", dialogs.Messages.Last());   // and no word of success
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void MultiAddsAnEmployeeRangeAndClearsTheDatesCode()
         {
             using (var dialogs = new Dialogs(OK, Yes, "11412", No, Yes, "11412", No, No))
