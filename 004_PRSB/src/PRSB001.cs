@@ -153,7 +153,7 @@ namespace PRSB
                     // Save writes the exe's .config file. Refreshing afterwards makes later reads
                     // through ConfigurationManager see the new values instead of the cached ones.
                     ConfigurationManager.RefreshSection("connectionStrings");
-                    ConfigurationManager.RefreshSection("AppSettings");
+                    ConfigurationManager.RefreshSection("appSettings");
                    
                 }
             }

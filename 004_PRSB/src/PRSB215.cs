@@ -595,23 +595,25 @@ namespace PRSB
             // folder path deletes the old file, and the floppy path clears every file on the disk.
             // Encoding.ASCII turns any non-ASCII character into '?', so text fields must already
             // be plain ASCII. Each record ends with the writer's newline.
-            System.IO.StreamWriter SW = new System.IO.StreamWriter(strFileName, true, System.Text.Encoding.ASCII);
-            //每次的迴圈若滿足條件，則作業放入檔案内
-            for (int i = startIndex; i <= endIndex; i++)
+            using (System.IO.StreamWriter SW = new System.IO.StreamWriter(strFileName, true, System.Text.Encoding.ASCII))
             {
-                SW.Write(MainTable.Rows[i]["CARDNO"]);
-                SW.Write(MainTable.Rows[i]["OFFNO"]);
-                SW.Write(MainTable.Rows[i]["SPACE1"]);
-                SW.Write(MainTable.Rows[i]["GIRONO"]);
-                SW.Write(MainTable.Rows[i]["PAYDAY"]);
-                SW.Write(MainTable.Rows[i]["ACCTOFF"]);
-                SW.Write(MainTable.Rows[i]["ACCTNO"]);
-                SW.Write(MainTable.Rows[i]["IDNO"]);
-                SW.Write(MainTable.Rows[i]["NETPAY"]);
-                SW.Write(MainTable.Rows[i]["DETAIL"]);
-                SW.WriteLine(MainTable.Rows[i]["SPACE2"]);
+                //每次的迴圈若滿足條件，則作業放入檔案内
+                for (int i = startIndex; i <= endIndex; i++)
+                {
+                    SW.Write(MainTable.Rows[i]["CARDNO"]);
+                    SW.Write(MainTable.Rows[i]["OFFNO"]);
+                    SW.Write(MainTable.Rows[i]["SPACE1"]);
+                    SW.Write(MainTable.Rows[i]["GIRONO"]);
+                    SW.Write(MainTable.Rows[i]["PAYDAY"]);
+                    SW.Write(MainTable.Rows[i]["ACCTOFF"]);
+                    SW.Write(MainTable.Rows[i]["ACCTNO"]);
+                    SW.Write(MainTable.Rows[i]["IDNO"]);
+                    SW.Write(MainTable.Rows[i]["NETPAY"]);
+                    SW.Write(MainTable.Rows[i]["DETAIL"]);
+                    SW.WriteLine(MainTable.Rows[i]["SPACE2"]);
+                }
+                SW.Close();
             }
-            SW.Close();
         }
 
         /// <summary>
