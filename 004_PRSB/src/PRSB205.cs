@@ -358,9 +358,8 @@ namespace PRSB
                     Cursor = Cursors.WaitCursor;
                     if (rbInput.Checked)
                     {
-                        if (btnSaveClickingByInput())
+                        if (btnSaveClickingByInput() && getImportFile())
                         {
-                            getImportFile();
                             btnSaveClickByInput();
                         }
                     }
@@ -472,7 +471,11 @@ namespace PRSB
             return true;
         }
 
-        private void getImportFile()
+        /// <summary>
+        /// Returns false, and the import does not run, when the income-month prompt is cancelled or
+        /// no table was read from the file.
+        /// </summary>
+        private bool getImportFile()
         {
             // The income month defaults to the month before the chosen payment date; in January
             // AddMonths(-1) also rolls the year back.
@@ -483,22 +486,31 @@ namespace PRSB
             LastMonth = GetPayMonth(defaultVal);
             ImportFilePath = txtFileNameI.Text;
             EmployeTable = GetSampleInfo();
+            MainTable = null;
             Cursor = Cursors.WaitCursor;
             // An empty answer means the income-month prompt was cancelled, and no file is read.
             if (LastMonth == "")
             {
-                return;
+                return false;
             }
-            // The extension check is case-sensitive, so only lower-case ".xls" and ".csv" are
-            // read.
-            if (Path.GetExtension(ImportFilePath) == ".xls")
+            // The extension is compared in lower case, so ".XLS" and ".CSV" are read too.
+            if (Path.GetExtension(ImportFilePath).ToLowerInvariant() == ".xls")
             {
                 MainTable = ReadFile(ImportFilePath);
             }
-            if (Path.GetExtension(ImportFilePath) == ".csv")
+            if (Path.GetExtension(ImportFilePath).ToLowerInvariant() == ".csv")
             {
-                MainTable = ReadFile_CSV(ImportFilePath);
+                // A file that cannot be opened is reported here, as ReadFile reports its own.
+                try
+                {
+                    MainTable = ReadFile_CSV(ImportFilePath);
+                }
+                catch (Exception ex)
+                {
+                    PRSB_LIB.ShowMessage(ex.Message);
+                }
             }
+            return MainTable != null;
         }
 
         private void btnSaveClickByInput()

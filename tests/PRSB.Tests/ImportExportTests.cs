@@ -112,6 +112,12 @@ namespace PRSB.Tests
             Assert.Equal("該轉存日期已有員工薪資資料，是否刪除原資料?", messages[1]);
             Assert.Equal("本次匯入成功 2 筆", messages.Last());
             Assert.Equal(paid, Rows(Pay + "'" + Today + "' ORDER BY EMPNO"));
+            // A cancelled income month or an unreadable file imports nothing and keeps the date's data.
+            Assert.Equal(2, Import<PRSB205>(csv, DialogResult.Yes, DialogResult.Yes, null).Count);
+            Assert.StartsWith("Could not find file", Import<PRSB205>(Path.Combine(dir, "none.csv"), DialogResult.Yes, DialogResult.Yes, "11302").Last());
+            Assert.Equal(paid, Rows(Pay + "'" + Today + "' ORDER BY EMPNO"));
+            File.Copy(csv, Path.Combine(dir, "PAY.CSV"));
+            Assert.Equal("本次匯入成功 2 筆", Import<PRSB205>(Path.Combine(dir, "PAY.CSV"), DialogResult.Yes, DialogResult.Yes, "11302").Last());
         }
 
         [Fact]
