@@ -1055,8 +1055,7 @@ namespace PRSB
                 {
                     if (!AcctErr(EmployeeList[empNo].ToString(), acctOff, acctNo))
                     {
-                        // A blank amount cell makes Convert.ToInt32 throw FormatException. That
-                        // ends the loop and is shown by the catch in btnSaveClickByInput.
+                        // A blank amount cell, as in the exported template, is stored as 0.
                         string netPay = Convert.ToString(MainTable.Rows[i]["NETPAY"]).Trim();
                         string tax = Convert.ToString(MainTable.Rows[i]["TAX"]).Trim();
                         string others = Convert.ToString(MainTable.Rows[i]["OTHERS"]).Trim();
@@ -1065,8 +1064,8 @@ namespace PRSB
                         if (netPay.Length > 8)
                         {
                             ErrNetPayList.Add(empNo);
-                            // Convert.ToInt32 of a null string returns 0, so a rejected amount is
-                            // stored as 0 rather than skipping the row.
+                            // GetIntegerValue of null returns 0, so a rejected amount is stored as
+                            // 0 rather than skipping the row.
                             netPay = null;
                         }
                         if (tax.Length > 8)
@@ -1087,9 +1086,9 @@ namespace PRSB
 							new OleDbParameter("@PAYMNTH", strPayMnth),
 							new OleDbParameter("@ACCTOFF", acctOff),
 							new OleDbParameter("@ACCTNO", acctNo),
-							new OleDbParameter("@NETPAY", Convert.ToInt32(netPay)),
-							new OleDbParameter("@TAX", Convert.ToInt32(tax)),
-							new OleDbParameter("@OTHERS", Convert.ToInt32(others)),
+							new OleDbParameter("@NETPAY", PRSB_LIB.GetIntegerValue(netPay)),
+							new OleDbParameter("@TAX", PRSB_LIB.GetIntegerValue(tax)),
+							new OleDbParameter("@OTHERS", PRSB_LIB.GetIntegerValue(others)),
 							new OleDbParameter("@DELMARK", PRSB_LIB.GetBooleanValue(MainTable.Rows[i]["DELMARK"]))
 						};
                         iSuccess += dataAccessBase.Transaction(sqlCmd, sqlParams, true, "default");

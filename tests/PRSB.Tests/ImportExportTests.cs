@@ -143,7 +143,7 @@ namespace PRSB.Tests
         }
 
         [Fact]
-        public void SalaryTemplateListsEveryEmployeeAndBlankAmountsStopTheImport()
+        public void SalaryTemplateListsEveryEmployeeAndImportsBlankAmountsAsZero()
         {
             string[][] sheet = Sheet(Export<PRSB205>(0));
             Assert.Equal(new[] { "", "", "|E01|王小明|0001234|1234567|0|0|0", "|E03|陳大同|0000012|0000034|0|0|0" },
@@ -151,10 +151,10 @@ namespace PRSB.Tests
             string csv = Export<PRSB205>(1);
             Assert.Equal(new[] { "轉存日期,,,,,,所得年月,", ",E01,王小明,0001234,1234567,,," }, File.ReadAllLines(csv).Where((line, i) => i == 1 || i == 3));
 
-            // The template's blank amounts are refused by Convert.ToInt32 before any row is stored.
-            Assert.Equal(Assert.Throws<FormatException>(() => Convert.ToInt32("")).Message,
-                Import<PRSB205>(csv, DialogResult.Yes, "11302").Last());
-            Assert.Empty(Rows(Pay + "'" + Today + "'"));
+            // The template's blank amounts are stored as 0.
+            Assert.Equal("本次匯入成功 3 筆", Import<PRSB205>(csv, DialogResult.Yes, "11302").Last());
+            Assert.Equal(new[] { "E01|11302|0001234|1234567|0|0|0|False", "E02|11302|0005678|7654321|0|0|0|False", "E03|11302|0000012|0000034|0|0|0|False" },
+                Rows(Pay + "'" + Today + "' ORDER BY EMPNO"));
         }
 
         [Fact]
