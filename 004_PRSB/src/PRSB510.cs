@@ -133,7 +133,7 @@ namespace PRSB
 						this.Cursor=Cursors.WaitCursor;
 						// Keep a copy of the current working database in PRSBNOW.MDB before it is
 						// overwritten. DataBaseTransfer copies it back if the row transfer reports
-						// an error.
+						// or throws an error.
 						File.Copy(bakFileName,Application.StartupPath+@"\Tmp\PRSBNOW.MDB",true);
 						// Replace the working database with the empty PRSBTMP.MDB template, so
 						// old-format rows can then be inserted into current-format tables.
@@ -158,34 +158,41 @@ namespace PRSB
 					}
 					break;
 				case Library.DataAccessType.mdb:
-					// This copy must come before IsOldMdb, which reads COMPANY through
-					// ConnectionTmp rather than the working database.
-					File.Copy(fileName,Application.StartupPath+@"\Tmp\PRSBBAK.MDB",true);
-					//Load 到 tmp
-					//檢查 mdb 格式
-					if (!IsOldMdb())					
-					{
-						File.Copy(Application.StartupPath+@"\Tmp\PRSBBAK.MDB",bakFileName,true);
-						//新增欄位
-						AddCodingField();
-						AddWatermarkField();
-						Library.PRSB_LIB.ShowMessage(Library.MessageBySystem.RestoreSuccess);
-					}
-					else
-					{
-						File.Copy(bakFileName,Application.StartupPath+@"\Tmp\PRSBNOW.MDB",true);
-						File.Copy(Application.StartupPath+@"\Tmp\PRSBTMP.MDB",bakFileName,true);
-						DataBaseTransfer(bakFileName);
-					}
-
-					//刪除 Tmp 檔案
 					try
 					{
-						File.Delete(Application.StartupPath+@"\Tmp\PRSBNOW.MDB");
- 						File.Delete(Application.StartupPath+@"\Tmp\PRSBBAK.MDB");
+						// This copy must come before IsOldMdb, which reads COMPANY through
+						// ConnectionTmp rather than the working database.
+						File.Copy(fileName,Application.StartupPath+@"\Tmp\PRSBBAK.MDB",true);
+						//Load 到 tmp
+						//檢查 mdb 格式
+						if (!IsOldMdb())					
+						{
+							File.Copy(Application.StartupPath+@"\Tmp\PRSBBAK.MDB",bakFileName,true);
+							//新增欄位
+							AddCodingField();
+							AddWatermarkField();
+							Library.PRSB_LIB.ShowMessage(Library.MessageBySystem.RestoreSuccess);
+						}
+						else
+						{
+							File.Copy(bakFileName,Application.StartupPath+@"\Tmp\PRSBNOW.MDB",true);
+							File.Copy(Application.StartupPath+@"\Tmp\PRSBTMP.MDB",bakFileName,true);
+							DataBaseTransfer(bakFileName);
+						}
+
+						//刪除 Tmp 檔案
+						try
+						{
+							File.Delete(Application.StartupPath+@"\Tmp\PRSBNOW.MDB");
+							File.Delete(Application.StartupPath+@"\Tmp\PRSBBAK.MDB");
+						}
+						catch
+						{
+						}
 					}
-					catch
+					catch (Exception err)
 					{
+						Library.PRSB_LIB.ShowMessage(err.Message);
 					}
 					break;
 			}
@@ -223,7 +230,16 @@ namespace PRSB
 			DataAccessBase tempDbClass=new DataAccessBase();
 			DataAccessBase descDbClass=new DataAccessBase();
 
-			string strErrMsg=InsertAllTable(tempDbClass,descDbClass);
+			string strErrMsg;
+			// A row that throws while it is read or converted rolls back like a reported error.
+			try
+			{
+				strErrMsg=InsertAllTable(tempDbClass,descDbClass);
+			}
+			catch (Exception err)
+			{
+				strErrMsg=err.Message;
+			}
 
 			if (strErrMsg!="")
 			{
