@@ -47,6 +47,8 @@ namespace PRSB
         int COUNTER = 0;
         int TOTAL_COUNT = 0;
         bool ISRUNNING = false;
+        // The import file's name, read on the form's thread for the worker.
+        string IMPORTFILE = "";
         System.Threading.Thread thread;
         #endregion
        
@@ -485,6 +487,7 @@ namespace PRSB
         {
             thread = new System.Threading.Thread(new ThreadStart(btnSaveClickByInput));
             this.Cursor = Cursors.WaitCursor;
+            IMPORTFILE = this.txtFileNameI.Text;
             thread.Start();
             // From here on, timer1_Tick shows progress and keeps btnSave, rbOutput and btnBrowseI
             // disabled while ISRUNNING is true.
@@ -546,20 +549,21 @@ namespace PRSB
         {
             try
             {
-                // Runs on the worker thread started by btnSaveClickByThread. timer1_Tick polls
-                // ISRUNNING to know when to restore the controls, and the finally block clears it
-                // even after an early return or an exception.
+                // Runs on the worker thread started by btnSaveClickByThread and touches no
+                // control: it reads IMPORTFILE and shows its dialogs on the form's thread through
+                // Invoke. timer1_Tick polls ISRUNNING to know when to restore the controls, and the
+                // finally block clears it even after an early return or an exception.
                 ISRUNNING = true;
                 DataTable MainTable = new DataTable();
                 // Matching is by substring of the whole path, so ".xlsx" also takes the Excel
                 // path. A name with neither extension leaves MainTable as an empty table.
-                if (this.txtFileNameI.Text.IndexOf(".xls") > -1)
+                if (IMPORTFILE.IndexOf(".xls") > -1)
                 {
-                    MainTable = ReadFile(this.txtFileNameI.Text);
+                    MainTable = ReadFile(IMPORTFILE);
                 }
-                if (this.txtFileNameI.Text.IndexOf(".csv") > -1)
+                if (IMPORTFILE.IndexOf(".csv") > -1)
                 {
-                    MainTable = ReadFile_CSV(this.txtFileNameI.Text);
+                    MainTable = ReadFile_CSV(IMPORTFILE);
                 }
                 // ReadFile returns null only after it has already shown the error.
                 if (MainTable == null) { return; }
@@ -587,7 +591,7 @@ namespace PRSB
                             values = "、";
                         }
                     }
-                    PRSB_LIB.ShowMessage(message);
+                    this.Invoke(new MethodInvoker(delegate { PRSB_LIB.ShowMessage(message); }));
                 }
                
             }
@@ -596,7 +600,7 @@ namespace PRSB
             }
             catch (Exception err)
             {
-                PRSB_LIB.ShowMessage(err.Message);
+                this.Invoke(new MethodInvoker(delegate { PRSB_LIB.ShowMessage(err.Message); }));
             }
             finally{ ISRUNNING = false; }
         }
@@ -838,7 +842,8 @@ namespace PRSB
             DataTable ReturnValue = da.RunSQL(SQLStr, "Table1", "");
             if (da.ErrorMsg != "")
             {
-                PRSB_LIB.ShowMessage(da.ErrorMsg);
+                // ReadFile runs on the import's worker thread.
+                this.Invoke(new MethodInvoker(delegate { PRSB_LIB.ShowMessage(da.ErrorMsg); }));
                 return null;
             }
             // The first data row is the template's column heading row, so it is removed. The
@@ -943,7 +948,7 @@ namespace PRSB
                 // later fails the account check is gone afterwards. No replaces only the employees
                 // present in the file, deleting each EMPNO just before its insert. Cancel returns
                 // false and the caller shows no summary.
-                DialogResult msgResult = PRSB_LIB.ConfirmMessageYesNoCancel("是否全數刪除現有員工資料，重新匯入?\n\n注意：全數刪除員工資料前，請先執行檔案備份。");
+                DialogResult msgResult = (DialogResult)this.Invoke(new Func<DialogResult>(delegate { return PRSB_LIB.ConfirmMessageYesNoCancel("是否全數刪除現有員工資料，重新匯入?\n\n注意：全數刪除員工資料前，請先執行檔案備份。"); }));
 
                 if (msgResult == DialogResult.Yes)
                 {

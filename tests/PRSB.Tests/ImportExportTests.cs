@@ -25,6 +25,8 @@ namespace PRSB.Tests
         {
             ProgramRun.CloseScreens();
             Directory.CreateDirectory(dir);
+            // As under a debugger: a control or dialog used off the form's thread throws (PRSB501's import runs on a worker).
+            Control.CheckForIllegalCrossThreadCalls = true;
             ProgramRun.NewDatabase("INSERT INTO EMPLOYEE (EMPNO, EMPNAME, IDNO, TELNO, ACCTOFF, ACCTNO, ADDRESS, QUITDAY) VALUES "
                 + "('E01', '王小明', 'A123456789', '0223456789', '0001234', '1234567', '台北市中正區', ''), "
                 + "('E02', '李小華', 'B223456789', '0287654321', '0005678', '7654321', '新北市板橋區', '1130101'), "
@@ -33,7 +35,11 @@ namespace PRSB.Tests
                 + "('1130315', 'E01', '11302', '0001234', '1234567', 42000, 1200, 300, 0), ('1130315', 'E02', '11302', '0005678', '7654321', 38000, 0, 0, 1)");
         }
 
-        public void Dispose() => Directory.Delete(dir, true);
+        public void Dispose()
+        {
+            Control.CheckForIllegalCrossThreadCalls = false;
+            Directory.Delete(dir, true);
+        }
 
         static string[] Rows(string sql) => ProgramRun.Query(sql).Select(r => string.Join("|", r)).ToArray();
 
