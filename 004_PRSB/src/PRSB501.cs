@@ -568,17 +568,18 @@ namespace PRSB
                 // ReadFile returns null only after it has already shown the error.
                 if (MainTable == null) { return; }
                 ArrayList ErrFormatList = new ArrayList();
+                ArrayList ErrInsertList = new ArrayList();
                 int iSuccess = 0;
                 
-                if (RestoreData(MainTable, ErrFormatList, ref iSuccess))
+                if (RestoreData(MainTable, ErrFormatList, ErrInsertList, ref iSuccess))
                 {
                     string message = "本次成功 " + iSuccess.ToString() + " 筆";
 
-                    if (ErrFormatList.Count != 0)
+                    if (ErrFormatList.Count + ErrInsertList.Count != 0)
                     {
-                        // This count covers only account-check failures, which are also the
-                        // numbers listed below.
-                        message += "，失敗 " + ErrFormatList.Count.ToString() + " 筆。";
+                        // This count covers account-check failures and failed inserts, whose
+                        // numbers are listed below.
+                        message += "，失敗 " + (ErrFormatList.Count + ErrInsertList.Count).ToString() + " 筆。";
                     }
                     
                     if (ErrFormatList.Count != 0)
@@ -590,6 +591,10 @@ namespace PRSB
                             message += values + ErrFormatList[i];
                             values = "、";
                         }
+                    }
+                    if (ErrInsertList.Count != 0)
+                    {
+                        message += "\n\n新增失敗的員工編號：" + String.Join("、", ErrInsertList.ToArray());
                     }
                     this.Invoke(new MethodInvoker(delegate { PRSB_LIB.ShowMessage(message); }));
                 }
@@ -930,7 +935,7 @@ namespace PRSB
         /// RestoreData
         /// </summary>
         /// <param name="MainTable">資料來源</param>
-        private bool RestoreData(DataTable MainTable, ArrayList ErrFormatList, ref int iSuccess)
+        private bool RestoreData(DataTable MainTable, ArrayList ErrFormatList, ArrayList ErrInsertList, ref int iSuccess)
         {
             TOTAL_COUNT = MainTable.Rows.Count;
             PELDERIX.Library.DataAccess.DataAccessBase objDAL = new PELDERIX.Library.DataAccess.DataAccessBase();
@@ -1024,14 +1029,15 @@ namespace PRSB
                 
                 
                 objDataAccessBase.Transaction(sqlStr, Argument, true, "");
-                // An insert error is only written to the console. Such a row counts neither as a
-                // success nor as a failure in the summary.
+                // A failed insert, such as a second row with the same employee number, is listed
+                // as failed in the summary; its error is also written to the console.
                 if (objDataAccessBase.ErrorMsg == "") 
                 {
                     iSuccess = iSuccess + 1; 
                 }
                 else
                 {
+                    ErrInsertList.Add(EMPNO);
                     Console.WriteLine("{0}==={1}", EMPNO, objDataAccessBase.ErrorMsg);
                 }
 

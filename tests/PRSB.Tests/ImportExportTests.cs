@@ -199,6 +199,11 @@ namespace PRSB.Tests
             ProgramRun.Query("DELETE FROM EMPLOYEE");
             Assert.Equal(new[] { summary }, Import<PRSB501>(file));
             Assert.Equal(imported, Rows(Employees));
+            // A second row for E04 cannot be inserted, and the summary says so.
+            ProgramRun.Query("DELETE FROM EMPLOYEE");
+            File.AppendAllLines(file, new[] { "E04,林新人,D123456789,,0000099,0000088,,1130201" });
+            Assert.Equal(new[] { "本次成功 2 筆，失敗 2 筆。\n\n立帳局號或存簿帳號檢核錯誤的員工編號：E02\n\n新增失敗的員工編號：E04" }, Import<PRSB501>(file));
+            Assert.Equal(imported, Rows(Employees));
         }
     }
 }
