@@ -816,8 +816,11 @@ namespace PRSB
                 for (int j = 0; j < MainTable.Columns.Count; j++)
                 {
                     arrValues[j] = PRSB_LIB.GetStringValue(dr[j]);
+                    // A value holding a comma or a quote is quoted, its quotes doubled, so that it
+                    // stays one field.
+                    if (arrValues[j].IndexOfAny(new char[] { ',', '"' }) > -1) { arrValues[j] = "\"" + arrValues[j].Replace("\"", "\"\"") + "\""; }
                 }
-                // Values are joined with bare commas. Their order follows the SELECT in
+                // Values are joined with commas. Their order follows the SELECT in
                 // GetEmployeeInfo, which matches the column order ReadFile_CSV assigns on import.
                 string addline = string.Join(",",arrValues);
                 lstCSVLines.Add(addline);
@@ -885,9 +888,9 @@ namespace PRSB
                 string line = string.Empty;
                 while ((line = sr.ReadLine()) != null)
                 {
-                    // Split on every comma with no quote handling, so a comma inside a value adds
-                    // a field. A line must not have more fields than the heading line.
-                    string[] arr = line.Split(',');
+                    // Split on the commas outside double quotes, so a quoted value keeps its
+                    // commas. A line must not have more fields than the heading line.
+                    string[] arr = System.Text.RegularExpressions.Regex.Split(line, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
                     
                     // The title line is skipped. The next line, the column headings, fixes the
                     // column count and is removed after the loop.
@@ -909,7 +912,8 @@ namespace PRSB
                     DataRow dr = dt.NewRow();
                     for (int i = 0; i < arr.Length; i++)
                     {
-                        dr[i] = arr[i].ToString();
+                        // A quoted value loses its quotes, and a doubled quote inside becomes one.
+                        dr[i] = arr[i].Length > 1 && arr[i].StartsWith("\"") && arr[i].EndsWith("\"") ? arr[i].Substring(1, arr[i].Length - 2).Replace("\"\"", "\"") : arr[i].ToString();
                     }
                     dt.Rows.Add(dr);  
                 }

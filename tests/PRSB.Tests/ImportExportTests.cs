@@ -146,6 +146,12 @@ namespace PRSB.Tests
                 .Concat(employees.Select(e => e.Replace("|", ","))), File.ReadAllLines(csv));
             Assert.Equal("本次成功 3 筆", Import<PRSB501>(csv, DialogResult.No).Last());
             Assert.Equal(employees, Rows(Employees));
+            // A comma in an address is exported inside quotes and read back as one field.
+            ProgramRun.Query("UPDATE EMPLOYEE SET ADDRESS = '台北市,中正區' WHERE EMPNO = 'E01'");
+            employees = Rows(Employees);
+            File.Delete(csv);
+            Assert.Equal("本次成功 3 筆", Import<PRSB501>(Export<PRSB501>(1), DialogResult.No).Last());
+            Assert.Equal(employees, Rows(Employees));
         }
 
         [Fact]
@@ -154,6 +160,8 @@ namespace PRSB.Tests
             string[][] sheet = Sheet(Export<PRSB205>(0));
             Assert.Equal(new[] { "", "", "|E01|王小明|0001234|1234567|0|0|0", "|E03|陳大同|0000012|0000034|0|0|0" },
                 new[] { sheet[1][1], sheet[1][7], string.Join("|", sheet[3]), string.Join("|", sheet[5]) });
+            // A comma in a name is exported inside quotes and read back as one field.
+            ProgramRun.Query("UPDATE EMPLOYEE SET EMPNAME = '陳,大同' WHERE EMPNO = 'E03'");
             string csv = Export<PRSB205>(1);
             Assert.Equal(new[] { "轉存日期,,,,,,所得年月,", ",E01,王小明,0001234,1234567,,," }, File.ReadAllLines(csv).Where((line, i) => i == 1 || i == 3));
 
