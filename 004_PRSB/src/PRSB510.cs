@@ -117,6 +117,8 @@ namespace PRSB
 					//解壓縮舊 MDB 檔案 (ARJ)
 					try
 					{
+						// A PRSBBAK.MDB left by an earlier restore is deleted first.
+						File.Delete(Application.StartupPath+@"\Tmp\PRSBBAK.MDB");
 						DecompressOldFile(fileName);						
 						
 						// ARJ's exit code is not checked, so the only sign of success is that
@@ -210,15 +212,16 @@ namespace PRSB
 			Process MyProcess;
 			MyProcess = new Process();
 			MyProcess.StartInfo.FileName=Application.StartupPath+@"\Tmp\ARJ.EXE";
-			// desFileName is passed unquoted, so the startup path must not contain spaces, as the
-			// failure message above states.
-			MyProcess.StartInfo.Arguments = " e "+desFileName;
+			// The file name is passed quoted and relative to the working folder, so a space in it
+			// does not split the argument.
+			MyProcess.StartInfo.Arguments = " e \""+Path.GetFileName(strSrcFileName)+"\"";
 			// Extracted files land in Tmp, which is where the caller looks for PRSBBAK.MDB.
 			MyProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(desFileName);
 			MyProcess.Start();
 			// Wait for the extraction to finish before the copy is deleted and the output is
 			// checked.
 			MyProcess.WaitForExit();
+			MyProcess.Dispose();
 
 			//刪除暫存檔
 			File.Delete(desFileName);
