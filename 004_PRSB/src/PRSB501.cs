@@ -488,6 +488,9 @@ namespace PRSB
             thread = new System.Threading.Thread(new ThreadStart(btnSaveClickByInput));
             this.Cursor = Cursors.WaitCursor;
             IMPORTFILE = this.txtFileNameI.Text;
+            // Set before the start, so that a tick before the worker runs does not find the
+            // import finished.
+            ISRUNNING = true;
             thread.Start();
             // From here on, timer1_Tick shows progress and keeps btnSave, rbOutput and btnBrowseI
             // disabled while ISRUNNING is true.
