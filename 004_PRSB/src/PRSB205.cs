@@ -680,7 +680,7 @@ namespace PRSB
                     tmpData = GetSampleInfo();
                 }
                 string exportDay = PRSB_LIB.SetDateFormat(PRSB_LIB.GetStringValue(cmbPayDay.Text.Replace("//", "")));
-                string payDay = PRSB_LIB.SetDateFormat(PRSB_LIB.GetStringValue(tmpData.Rows[0]["PAYMNTH"]));
+                string payDay = tmpData.Rows.Count == 0 ? "" : PRSB_LIB.SetDateFormat(PRSB_LIB.GetStringValue(tmpData.Rows[0]["PAYMNTH"]));
 
                 if (WriteFile_CSV(tmpData, FilePath, exportDay, payDay)) //匯出成功、失敗提示訊息
                 {
