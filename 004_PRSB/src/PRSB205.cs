@@ -358,9 +358,8 @@ namespace PRSB
                     Cursor = Cursors.WaitCursor;
                     if (rbInput.Checked)
                     {
-                        if (btnSaveClickingByInput())
+                        if (btnSaveClickingByInput() && getImportFile())
                         {
-                            getImportFile();
                             btnSaveClickByInput();
                         }
                     }
@@ -472,7 +471,11 @@ namespace PRSB
             return true;
         }
 
-        private void getImportFile()
+        /// <summary>
+        /// Returns false, and the import does not run, when the income-month prompt is cancelled or
+        /// no table was read from the file.
+        /// </summary>
+        private bool getImportFile()
         {
             // The income month defaults to the month before the chosen payment date; in January
             // AddMonths(-1) also rolls the year back.
@@ -483,22 +486,31 @@ namespace PRSB
             LastMonth = GetPayMonth(defaultVal);
             ImportFilePath = txtFileNameI.Text;
             EmployeTable = GetSampleInfo();
+            MainTable = null;
             Cursor = Cursors.WaitCursor;
             // An empty answer means the income-month prompt was cancelled, and no file is read.
             if (LastMonth == "")
             {
-                return;
+                return false;
             }
-            // The extension check is case-sensitive, so only lower-case ".xls" and ".csv" are
-            // read.
-            if (Path.GetExtension(ImportFilePath) == ".xls")
+            // The extension is compared in lower case, so ".XLS" and ".CSV" are read too.
+            if (Path.GetExtension(ImportFilePath).ToLowerInvariant() == ".xls")
             {
                 MainTable = ReadFile(ImportFilePath);
             }
-            if (Path.GetExtension(ImportFilePath) == ".csv")
+            if (Path.GetExtension(ImportFilePath).ToLowerInvariant() == ".csv")
             {
-                MainTable = ReadFile_CSV(ImportFilePath);
+                // A file that cannot be opened is reported here, as ReadFile reports its own.
+                try
+                {
+                    MainTable = ReadFile_CSV(ImportFilePath);
+                }
+                catch (Exception ex)
+                {
+                    PRSB_LIB.ShowMessage(ex.Message);
+                }
             }
+            return MainTable != null;
         }
 
         private void btnSaveClickByInput()
@@ -668,7 +680,7 @@ namespace PRSB
                     tmpData = GetSampleInfo();
                 }
                 string exportDay = PRSB_LIB.SetDateFormat(PRSB_LIB.GetStringValue(cmbPayDay.Text.Replace("//", "")));
-                string payDay = PRSB_LIB.SetDateFormat(PRSB_LIB.GetStringValue(tmpData.Rows[0]["PAYMNTH"]));
+                string payDay = tmpData.Rows.Count == 0 ? "" : PRSB_LIB.SetDateFormat(PRSB_LIB.GetStringValue(tmpData.Rows[0]["PAYMNTH"]));
 
                 if (WriteFile_CSV(tmpData, FilePath, exportDay, payDay)) //匯出成功、失敗提示訊息
                 {
@@ -922,6 +934,13 @@ namespace PRSB
                 strs[5]= PRSB_LIB.GetStringValue(MainTable.Rows[i]["NETPAY"]);
                 strs[6]= PRSB_LIB.GetStringValue(MainTable.Rows[i]["TAX"]);
                 strs[7]= PRSB_LIB.GetStringValue(MainTable.Rows[i]["OTHERS"]);
+                // A value holding a comma or a quote, such as a name, is quoted, its quotes
+                // doubled, so that it stays one field.
+                for (int k = 0; k < strs.Length; k++)
+                {
+                    if (strs[k].IndexOfAny(new char[] { ',', '"' }) > -1)
+                        strs[k] = "\"" + strs[k].Replace("\"", "\"\"") + "\"";
+                }
                 strFile = string.Join(",", strs);
                 items2.Add(strFile);
             }
@@ -971,7 +990,8 @@ namespace PRSB
                 string line = string.Empty;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    string[] items = line.Split(',');
+                    // Split on the commas outside double quotes, so a quoted value keeps its commas.
+                    string[] items = System.Text.RegularExpressions.Regex.Split(line, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
                     // The title and export-date lines are recognised only by their first cell.
                     if (items[0].Trim().Equals("每月薪資資料") || items[0].Trim().Equals("轉存日期"))
                         continue;
@@ -991,7 +1011,8 @@ namespace PRSB
                     DataRow dr = dt.NewRow();
                     for (int j = 0; j < items.Length; j++)
                     {
-                        dr[j] = items[j].ToString();
+                        // A quoted value loses its quotes, and a doubled quote inside becomes one.
+                        dr[j] = items[j].Length > 1 && items[j].StartsWith("\"") && items[j].EndsWith("\"") ? items[j].Substring(1, items[j].Length - 2).Replace("\"\"", "\"") : items[j].ToString();
                     }
                     dt.Rows.Add(dr);
                 }
@@ -1043,8 +1064,7 @@ namespace PRSB
                 {
                     if (!AcctErr(EmployeeList[empNo].ToString(), acctOff, acctNo))
                     {
-                        // A blank amount cell makes Convert.ToInt32 throw FormatException. That
-                        // ends the loop and is shown by the catch in btnSaveClickByInput.
+                        // A blank amount cell, as in the exported template, is stored as 0.
                         string netPay = Convert.ToString(MainTable.Rows[i]["NETPAY"]).Trim();
                         string tax = Convert.ToString(MainTable.Rows[i]["TAX"]).Trim();
                         string others = Convert.ToString(MainTable.Rows[i]["OTHERS"]).Trim();
@@ -1053,8 +1073,8 @@ namespace PRSB
                         if (netPay.Length > 8)
                         {
                             ErrNetPayList.Add(empNo);
-                            // Convert.ToInt32 of a null string returns 0, so a rejected amount is
-                            // stored as 0 rather than skipping the row.
+                            // GetIntegerValue of null returns 0, so a rejected amount is stored as
+                            // 0 rather than skipping the row.
                             netPay = null;
                         }
                         if (tax.Length > 8)
@@ -1075,9 +1095,9 @@ namespace PRSB
 							new OleDbParameter("@PAYMNTH", strPayMnth),
 							new OleDbParameter("@ACCTOFF", acctOff),
 							new OleDbParameter("@ACCTNO", acctNo),
-							new OleDbParameter("@NETPAY", Convert.ToInt32(netPay)),
-							new OleDbParameter("@TAX", Convert.ToInt32(tax)),
-							new OleDbParameter("@OTHERS", Convert.ToInt32(others)),
+							new OleDbParameter("@NETPAY", PRSB_LIB.GetIntegerValue(netPay)),
+							new OleDbParameter("@TAX", PRSB_LIB.GetIntegerValue(tax)),
+							new OleDbParameter("@OTHERS", PRSB_LIB.GetIntegerValue(others)),
 							new OleDbParameter("@DELMARK", PRSB_LIB.GetBooleanValue(MainTable.Rows[i]["DELMARK"]))
 						};
                         iSuccess += dataAccessBase.Transaction(sqlCmd, sqlParams, true, "default");

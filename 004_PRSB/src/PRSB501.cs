@@ -47,6 +47,8 @@ namespace PRSB
         int COUNTER = 0;
         int TOTAL_COUNT = 0;
         bool ISRUNNING = false;
+        // The import file's name, read on the form's thread for the worker.
+        string IMPORTFILE = "";
         System.Threading.Thread thread;
         #endregion
        
@@ -485,6 +487,10 @@ namespace PRSB
         {
             thread = new System.Threading.Thread(new ThreadStart(btnSaveClickByInput));
             this.Cursor = Cursors.WaitCursor;
+            IMPORTFILE = this.txtFileNameI.Text;
+            // Set before the start, so that a tick before the worker runs does not find the
+            // import finished.
+            ISRUNNING = true;
             thread.Start();
             // From here on, timer1_Tick shows progress and keeps btnSave, rbOutput and btnBrowseI
             // disabled while ISRUNNING is true.
@@ -546,35 +552,37 @@ namespace PRSB
         {
             try
             {
-                // Runs on the worker thread started by btnSaveClickByThread. timer1_Tick polls
-                // ISRUNNING to know when to restore the controls, and the finally block clears it
-                // even after an early return or an exception.
+                // Runs on the worker thread started by btnSaveClickByThread and touches no
+                // control: it reads IMPORTFILE and shows its dialogs on the form's thread through
+                // Invoke. timer1_Tick polls ISRUNNING to know when to restore the controls, and the
+                // finally block clears it even after an early return or an exception.
                 ISRUNNING = true;
                 DataTable MainTable = new DataTable();
                 // Matching is by substring of the whole path, so ".xlsx" also takes the Excel
                 // path. A name with neither extension leaves MainTable as an empty table.
-                if (this.txtFileNameI.Text.IndexOf(".xls") > -1)
+                if (IMPORTFILE.IndexOf(".xls") > -1)
                 {
-                    MainTable = ReadFile(this.txtFileNameI.Text);
+                    MainTable = ReadFile(IMPORTFILE);
                 }
-                if (this.txtFileNameI.Text.IndexOf(".csv") > -1)
+                if (IMPORTFILE.IndexOf(".csv") > -1)
                 {
-                    MainTable = ReadFile_CSV(this.txtFileNameI.Text);
+                    MainTable = ReadFile_CSV(IMPORTFILE);
                 }
                 // ReadFile returns null only after it has already shown the error.
                 if (MainTable == null) { return; }
                 ArrayList ErrFormatList = new ArrayList();
+                ArrayList ErrInsertList = new ArrayList();
                 int iSuccess = 0;
                 
-                if (RestoreData(MainTable, ErrFormatList, ref iSuccess))
+                if (RestoreData(MainTable, ErrFormatList, ErrInsertList, ref iSuccess))
                 {
                     string message = "本次成功 " + iSuccess.ToString() + " 筆";
 
-                    if (ErrFormatList.Count != 0)
+                    if (ErrFormatList.Count + ErrInsertList.Count != 0)
                     {
-                        // This count covers only account-check failures, which are also the
-                        // numbers listed below.
-                        message += "，失敗 " + ErrFormatList.Count.ToString() + " 筆。";
+                        // This count covers account-check failures and failed inserts, whose
+                        // numbers are listed below.
+                        message += "，失敗 " + (ErrFormatList.Count + ErrInsertList.Count).ToString() + " 筆。";
                     }
                     
                     if (ErrFormatList.Count != 0)
@@ -587,7 +595,11 @@ namespace PRSB
                             values = "、";
                         }
                     }
-                    PRSB_LIB.ShowMessage(message);
+                    if (ErrInsertList.Count != 0)
+                    {
+                        message += "\n\n新增失敗的員工編號：" + String.Join("、", ErrInsertList.ToArray());
+                    }
+                    this.Invoke(new MethodInvoker(delegate { PRSB_LIB.ShowMessage(message); }));
                 }
                
             }
@@ -596,7 +608,7 @@ namespace PRSB
             }
             catch (Exception err)
             {
-                PRSB_LIB.ShowMessage(err.Message);
+                this.Invoke(new MethodInvoker(delegate { PRSB_LIB.ShowMessage(err.Message); }));
             }
             finally{ ISRUNNING = false; }
         }
@@ -807,8 +819,11 @@ namespace PRSB
                 for (int j = 0; j < MainTable.Columns.Count; j++)
                 {
                     arrValues[j] = PRSB_LIB.GetStringValue(dr[j]);
+                    // A value holding a comma or a quote is quoted, its quotes doubled, so that it
+                    // stays one field.
+                    if (arrValues[j].IndexOfAny(new char[] { ',', '"' }) > -1) { arrValues[j] = "\"" + arrValues[j].Replace("\"", "\"\"") + "\""; }
                 }
-                // Values are joined with bare commas. Their order follows the SELECT in
+                // Values are joined with commas. Their order follows the SELECT in
                 // GetEmployeeInfo, which matches the column order ReadFile_CSV assigns on import.
                 string addline = string.Join(",",arrValues);
                 lstCSVLines.Add(addline);
@@ -838,7 +853,8 @@ namespace PRSB
             DataTable ReturnValue = da.RunSQL(SQLStr, "Table1", "");
             if (da.ErrorMsg != "")
             {
-                PRSB_LIB.ShowMessage(da.ErrorMsg);
+                // ReadFile runs on the import's worker thread.
+                this.Invoke(new MethodInvoker(delegate { PRSB_LIB.ShowMessage(da.ErrorMsg); }));
                 return null;
             }
             // The first data row is the template's column heading row, so it is removed. The
@@ -875,9 +891,9 @@ namespace PRSB
                 string line = string.Empty;
                 while ((line = sr.ReadLine()) != null)
                 {
-                    // Split on every comma with no quote handling, so a comma inside a value adds
-                    // a field. A line must not have more fields than the heading line.
-                    string[] arr = line.Split(',');
+                    // Split on the commas outside double quotes, so a quoted value keeps its
+                    // commas. A line must not have more fields than the heading line.
+                    string[] arr = System.Text.RegularExpressions.Regex.Split(line, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
                     
                     // The title line is skipped. The next line, the column headings, fixes the
                     // column count and is removed after the loop.
@@ -899,7 +915,8 @@ namespace PRSB
                     DataRow dr = dt.NewRow();
                     for (int i = 0; i < arr.Length; i++)
                     {
-                        dr[i] = arr[i].ToString();
+                        // A quoted value loses its quotes, and a doubled quote inside becomes one.
+                        dr[i] = arr[i].Length > 1 && arr[i].StartsWith("\"") && arr[i].EndsWith("\"") ? arr[i].Substring(1, arr[i].Length - 2).Replace("\"\"", "\"") : arr[i].ToString();
                     }
                     dt.Rows.Add(dr);  
                 }
@@ -925,7 +942,7 @@ namespace PRSB
         /// RestoreData
         /// </summary>
         /// <param name="MainTable">資料來源</param>
-        private bool RestoreData(DataTable MainTable, ArrayList ErrFormatList, ref int iSuccess)
+        private bool RestoreData(DataTable MainTable, ArrayList ErrFormatList, ArrayList ErrInsertList, ref int iSuccess)
         {
             TOTAL_COUNT = MainTable.Rows.Count;
             PELDERIX.Library.DataAccess.DataAccessBase objDAL = new PELDERIX.Library.DataAccess.DataAccessBase();
@@ -943,7 +960,7 @@ namespace PRSB
                 // later fails the account check is gone afterwards. No replaces only the employees
                 // present in the file, deleting each EMPNO just before its insert. Cancel returns
                 // false and the caller shows no summary.
-                DialogResult msgResult = PRSB_LIB.ConfirmMessageYesNoCancel("是否全數刪除現有員工資料，重新匯入?\n\n注意：全數刪除員工資料前，請先執行檔案備份。");
+                DialogResult msgResult = (DialogResult)this.Invoke(new Func<DialogResult>(delegate { return PRSB_LIB.ConfirmMessageYesNoCancel("是否全數刪除現有員工資料，重新匯入?\n\n注意：全數刪除員工資料前，請先執行檔案備份。"); }));
 
                 if (msgResult == DialogResult.Yes)
                 {
@@ -1019,14 +1036,15 @@ namespace PRSB
                 
                 
                 objDataAccessBase.Transaction(sqlStr, Argument, true, "");
-                // An insert error is only written to the console. Such a row counts neither as a
-                // success nor as a failure in the summary.
+                // A failed insert, such as a second row with the same employee number, is listed
+                // as failed in the summary; its error is also written to the console.
                 if (objDataAccessBase.ErrorMsg == "") 
                 {
                     iSuccess = iSuccess + 1; 
                 }
                 else
                 {
+                    ErrInsertList.Add(EMPNO);
                     Console.WriteLine("{0}==={1}", EMPNO, objDataAccessBase.ErrorMsg);
                 }
 

@@ -117,6 +117,8 @@ namespace PRSB
 					//解壓縮舊 MDB 檔案 (ARJ)
 					try
 					{
+						// A PRSBBAK.MDB left by an earlier restore is deleted first.
+						File.Delete(Application.StartupPath+@"\Tmp\PRSBBAK.MDB");
 						DecompressOldFile(fileName);						
 						
 						// ARJ's exit code is not checked, so the only sign of success is that
@@ -133,7 +135,7 @@ namespace PRSB
 						this.Cursor=Cursors.WaitCursor;
 						// Keep a copy of the current working database in PRSBNOW.MDB before it is
 						// overwritten. DataBaseTransfer copies it back if the row transfer reports
-						// an error.
+						// or throws an error.
 						File.Copy(bakFileName,Application.StartupPath+@"\Tmp\PRSBNOW.MDB",true);
 						// Replace the working database with the empty PRSBTMP.MDB template, so
 						// old-format rows can then be inserted into current-format tables.
@@ -158,34 +160,41 @@ namespace PRSB
 					}
 					break;
 				case Library.DataAccessType.mdb:
-					// This copy must come before IsOldMdb, which reads COMPANY through
-					// ConnectionTmp rather than the working database.
-					File.Copy(fileName,Application.StartupPath+@"\Tmp\PRSBBAK.MDB",true);
-					//Load 到 tmp
-					//檢查 mdb 格式
-					if (!IsOldMdb())					
-					{
-						File.Copy(Application.StartupPath+@"\Tmp\PRSBBAK.MDB",bakFileName,true);
-						//新增欄位
-						AddCodingField();
-						AddWatermarkField();
-						Library.PRSB_LIB.ShowMessage(Library.MessageBySystem.RestoreSuccess);
-					}
-					else
-					{
-						File.Copy(bakFileName,Application.StartupPath+@"\Tmp\PRSBNOW.MDB",true);
-						File.Copy(Application.StartupPath+@"\Tmp\PRSBTMP.MDB",bakFileName,true);
-						DataBaseTransfer(bakFileName);
-					}
-
-					//刪除 Tmp 檔案
 					try
 					{
-						File.Delete(Application.StartupPath+@"\Tmp\PRSBNOW.MDB");
- 						File.Delete(Application.StartupPath+@"\Tmp\PRSBBAK.MDB");
+						// This copy must come before IsOldMdb, which reads COMPANY through
+						// ConnectionTmp rather than the working database.
+						File.Copy(fileName,Application.StartupPath+@"\Tmp\PRSBBAK.MDB",true);
+						//Load 到 tmp
+						//檢查 mdb 格式
+						if (!IsOldMdb())					
+						{
+							File.Copy(Application.StartupPath+@"\Tmp\PRSBBAK.MDB",bakFileName,true);
+							//新增欄位
+							AddCodingField();
+							AddWatermarkField();
+							Library.PRSB_LIB.ShowMessage(Library.MessageBySystem.RestoreSuccess);
+						}
+						else
+						{
+							File.Copy(bakFileName,Application.StartupPath+@"\Tmp\PRSBNOW.MDB",true);
+							File.Copy(Application.StartupPath+@"\Tmp\PRSBTMP.MDB",bakFileName,true);
+							DataBaseTransfer(bakFileName);
+						}
+
+						//刪除 Tmp 檔案
+						try
+						{
+							File.Delete(Application.StartupPath+@"\Tmp\PRSBNOW.MDB");
+							File.Delete(Application.StartupPath+@"\Tmp\PRSBBAK.MDB");
+						}
+						catch
+						{
+						}
 					}
-					catch
+					catch (Exception err)
 					{
+						Library.PRSB_LIB.ShowMessage(err.Message);
 					}
 					break;
 			}
@@ -203,15 +212,16 @@ namespace PRSB
 			Process MyProcess;
 			MyProcess = new Process();
 			MyProcess.StartInfo.FileName=Application.StartupPath+@"\Tmp\ARJ.EXE";
-			// desFileName is passed unquoted, so the startup path must not contain spaces, as the
-			// failure message above states.
-			MyProcess.StartInfo.Arguments = " e "+desFileName;
+			// The file name is passed quoted and relative to the working folder, so a space in it
+			// does not split the argument.
+			MyProcess.StartInfo.Arguments = " e \""+Path.GetFileName(strSrcFileName)+"\"";
 			// Extracted files land in Tmp, which is where the caller looks for PRSBBAK.MDB.
 			MyProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(desFileName);
 			MyProcess.Start();
 			// Wait for the extraction to finish before the copy is deleted and the output is
 			// checked.
 			MyProcess.WaitForExit();
+			MyProcess.Dispose();
 
 			//刪除暫存檔
 			File.Delete(desFileName);
@@ -223,7 +233,16 @@ namespace PRSB
 			DataAccessBase tempDbClass=new DataAccessBase();
 			DataAccessBase descDbClass=new DataAccessBase();
 
-			string strErrMsg=InsertAllTable(tempDbClass,descDbClass);
+			string strErrMsg;
+			// A row that throws while it is read or converted rolls back like a reported error.
+			try
+			{
+				strErrMsg=InsertAllTable(tempDbClass,descDbClass);
+			}
+			catch (Exception err)
+			{
+				strErrMsg=err.Message;
+			}
 
 			if (strErrMsg!="")
 			{

@@ -25,6 +25,8 @@ namespace PRSB.Tests
         {
             ProgramRun.CloseScreens();
             Directory.CreateDirectory(dir);
+            // As under a debugger: a control or dialog used off the form's thread throws (PRSB501's import runs on a worker).
+            Control.CheckForIllegalCrossThreadCalls = true;
             ProgramRun.NewDatabase("INSERT INTO EMPLOYEE (EMPNO, EMPNAME, IDNO, TELNO, ACCTOFF, ACCTNO, ADDRESS, QUITDAY) VALUES "
                 + "('E01', '王小明', 'A123456789', '0223456789', '0001234', '1234567', '台北市中正區', ''), "
                 + "('E02', '李小華', 'B223456789', '0287654321', '0005678', '7654321', '新北市板橋區', '1130101'), "
@@ -33,7 +35,11 @@ namespace PRSB.Tests
                 + "('1130315', 'E01', '11302', '0001234', '1234567', 42000, 1200, 300, 0), ('1130315', 'E02', '11302', '0005678', '7654321', 38000, 0, 0, 1)");
         }
 
-        public void Dispose() => Directory.Delete(dir, true);
+        public void Dispose()
+        {
+            Control.CheckForIllegalCrossThreadCalls = false;
+            Directory.Delete(dir, true);
+        }
 
         static string[] Rows(string sql) => ProgramRun.Query(sql).Select(r => string.Join("|", r)).ToArray();
 
@@ -112,6 +118,12 @@ namespace PRSB.Tests
             Assert.Equal("該轉存日期已有員工薪資資料，是否刪除原資料?", messages[1]);
             Assert.Equal("本次匯入成功 2 筆", messages.Last());
             Assert.Equal(paid, Rows(Pay + "'" + Today + "' ORDER BY EMPNO"));
+            // A cancelled income month or an unreadable file imports nothing and keeps the date's data.
+            Assert.Equal(2, Import<PRSB205>(csv, DialogResult.Yes, DialogResult.Yes, null).Count);
+            Assert.StartsWith("Could not find file", Import<PRSB205>(Path.Combine(dir, "none.csv"), DialogResult.Yes, DialogResult.Yes, "11302").Last());
+            Assert.Equal(paid, Rows(Pay + "'" + Today + "' ORDER BY EMPNO"));
+            File.Copy(csv, Path.Combine(dir, "PAY.CSV"));
+            Assert.Equal("本次匯入成功 2 筆", Import<PRSB205>(Path.Combine(dir, "PAY.CSV"), DialogResult.Yes, DialogResult.Yes, "11302").Last());
         }
 
         [Fact]
@@ -134,21 +146,29 @@ namespace PRSB.Tests
                 .Concat(employees.Select(e => e.Replace("|", ","))), File.ReadAllLines(csv));
             Assert.Equal("本次成功 3 筆", Import<PRSB501>(csv, DialogResult.No).Last());
             Assert.Equal(employees, Rows(Employees));
+            // A comma in an address is exported inside quotes and read back as one field.
+            ProgramRun.Query("UPDATE EMPLOYEE SET ADDRESS = '台北市,中正區' WHERE EMPNO = 'E01'");
+            employees = Rows(Employees);
+            File.Delete(csv);
+            Assert.Equal("本次成功 3 筆", Import<PRSB501>(Export<PRSB501>(1), DialogResult.No).Last());
+            Assert.Equal(employees, Rows(Employees));
         }
 
         [Fact]
-        public void SalaryTemplateListsEveryEmployeeAndBlankAmountsStopTheImport()
+        public void SalaryTemplateListsEveryEmployeeAndImportsBlankAmountsAsZero()
         {
             string[][] sheet = Sheet(Export<PRSB205>(0));
             Assert.Equal(new[] { "", "", "|E01|王小明|0001234|1234567|0|0|0", "|E03|陳大同|0000012|0000034|0|0|0" },
                 new[] { sheet[1][1], sheet[1][7], string.Join("|", sheet[3]), string.Join("|", sheet[5]) });
+            // A comma in a name is exported inside quotes and read back as one field.
+            ProgramRun.Query("UPDATE EMPLOYEE SET EMPNAME = '陳,大同' WHERE EMPNO = 'E03'");
             string csv = Export<PRSB205>(1);
             Assert.Equal(new[] { "轉存日期,,,,,,所得年月,", ",E01,王小明,0001234,1234567,,," }, File.ReadAllLines(csv).Where((line, i) => i == 1 || i == 3));
 
-            // The template's blank amounts are refused by Convert.ToInt32 before any row is stored.
-            Assert.Equal(Assert.Throws<FormatException>(() => Convert.ToInt32("")).Message,
-                Import<PRSB205>(csv, DialogResult.Yes, "11302").Last());
-            Assert.Empty(Rows(Pay + "'" + Today + "'"));
+            // The template's blank amounts are stored as 0.
+            Assert.Equal("本次匯入成功 3 筆", Import<PRSB205>(csv, DialogResult.Yes, "11302").Last());
+            Assert.Equal(new[] { "E01|11302|0001234|1234567|0|0|0|False", "E02|11302|0005678|7654321|0|0|0|False", "E03|11302|0000012|0000034|0|0|0|False" },
+                Rows(Pay + "'" + Today + "' ORDER BY EMPNO"));
         }
 
         [Fact]
@@ -186,6 +206,11 @@ namespace PRSB.Tests
             // An empty register is imported into without asking.
             ProgramRun.Query("DELETE FROM EMPLOYEE");
             Assert.Equal(new[] { summary }, Import<PRSB501>(file));
+            Assert.Equal(imported, Rows(Employees));
+            // A second row for E04 cannot be inserted, and the summary says so.
+            ProgramRun.Query("DELETE FROM EMPLOYEE");
+            File.AppendAllLines(file, new[] { "E04,林新人,D123456789,,0000099,0000088,,1130201" });
+            Assert.Equal(new[] { "本次成功 2 筆，失敗 2 筆。\n\n立帳局號或存簿帳號檢核錯誤的員工編號：E02\n\n新增失敗的員工編號：E04" }, Import<PRSB501>(file));
             Assert.Equal(imported, Rows(Employees));
         }
     }
