@@ -97,7 +97,10 @@ namespace PRSB
 					{
 						// Only this path widens TELNO and adds the MONTHPAY DETAIL columns. The
 						// Old and mdb paths add only CODING and WATERMARK.
-						MyZip.DecompressFile(bakFileName,fileName);
+						// Decompressed into Tmp first, so a damaged archive leaves the working
+						// database as it was.
+						MyZip.DecompressFile(Application.StartupPath+@"\Tmp\PRSBBAK.MDB",fileName);
+						File.Copy(Application.StartupPath+@"\Tmp\PRSBBAK.MDB",bakFileName,true);
 
 						//新增欄位
 						AddCodingField();
@@ -111,6 +114,10 @@ namespace PRSB
 					catch (Exception err)
 					{
 						Library.PRSB_LIB.ShowMessage(err.Message);
+					}
+					finally
+					{
+						File.Delete(Application.StartupPath+@"\Tmp\PRSBBAK.MDB");
 					}
 					break;
 				case Library.DataAccessType.Old:

@@ -138,12 +138,13 @@ namespace PRSB.Tests
         public void EmptyPathUnreadableArchiveAndFailedTransfersLeaveTheDatabase()
         {
             File.WriteAllText(Path.Combine(dir, "BAD.ARJ"), "not an archive");
+            File.WriteAllText(Path.Combine(dir, "BAD.bz"), "not an archive");
             // An old layout without 傳真機號碼: reading its COMPANY row throws, as an .mdb and in an archive.
             string nofax = Old("PRSBBAK.MDB", OldTables.Replace("傳真機號碼", "傳真"));
             Process.Start(new ProcessStartInfo("arj", "a OLD.ARJ PRSBBAK.MDB") { WorkingDirectory = dir, UseShellExecute = false }).WaitForExit();
             string[] files = { "", Path.Combine(dir, "BAD.ARJ"),
                 Old("twice.mdb", OldTables + "INSERT INTO EMPLOYEE (EMPNO) VALUES ('E01')"),   // EMPNO is the key now
-                Old("nopass.mdb", OldTables.Replace("[PASSWORD]", "[PASS]")), Path.Combine(dir, "none.mdb"), nofax, Path.Combine(dir, "OLD.ARJ") };
+                Old("nopass.mdb", OldTables.Replace("[PASSWORD]", "[PASS]")), Path.Combine(dir, "none.mdb"), nofax, Path.Combine(dir, "OLD.ARJ"), Path.Combine(dir, "BAD.bz") };
             string[] messages = files.Select(file => Restore(file, "admin", "1234").Messages.Single()).ToArray();
             Assert.Equal("檔案位置不可為空白", messages[0]);
             Assert.StartsWith("解壓縮失敗", messages[1]);
@@ -152,6 +153,7 @@ namespace PRSB.Tests
             Assert.StartsWith("Could not find file", messages[4]);
             Assert.Contains("傳真機號碼", messages[5]);
             Assert.Equal(messages[5], messages[6]);
+            Assert.NotEqual(MessageBySystem.RestoreSuccess, messages[7]);
             Assert.Equal(new object[] { "", "admin" }, Row("SELECT COMPNAME, USERID FROM COMPANY, [PASSWORD]"));
             Assert.Empty(ProgramRun.Query("SELECT * FROM EMPLOYEE"));
             Assert.False(LeftInTmp());
