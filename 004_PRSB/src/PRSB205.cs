@@ -934,14 +934,8 @@ namespace PRSB
                 strs[5]= PRSB_LIB.GetStringValue(MainTable.Rows[i]["NETPAY"]);
                 strs[6]= PRSB_LIB.GetStringValue(MainTable.Rows[i]["TAX"]);
                 strs[7]= PRSB_LIB.GetStringValue(MainTable.Rows[i]["OTHERS"]);
-                // A value holding a comma or a quote, such as a name, is quoted, its quotes
-                // doubled, so that it stays one field.
-                for (int k = 0; k < strs.Length; k++)
-                {
-                    if (strs[k].IndexOfAny(new char[] { ',', '"' }) > -1)
-                        strs[k] = "\"" + strs[k].Replace("\"", "\"\"") + "\"";
-                }
-                strFile = string.Join(",", strs);
+                // A value holding a comma or a quote, such as a name, stays one field.
+                strFile = string.Join(",", Array.ConvertAll(strs, PRSB_LIB.SetCsvValue));
                 items2.Add(strFile);
             }
             File.WriteAllLines(strFileName, items2.ToArray(), Encoding.UTF8);
@@ -991,7 +985,7 @@ namespace PRSB
                 while ((line = reader.ReadLine()) != null)
                 {
                     // Split on the commas outside double quotes, so a quoted value keeps its commas.
-                    string[] items = System.Text.RegularExpressions.Regex.Split(line, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
+                    string[] items = PRSB_LIB.GetCsvValues(line);
                     // The title and export-date lines are recognised only by their first cell.
                     if (items[0].Trim().Equals("每月薪資資料") || items[0].Trim().Equals("轉存日期"))
                         continue;
@@ -1011,8 +1005,7 @@ namespace PRSB
                     DataRow dr = dt.NewRow();
                     for (int j = 0; j < items.Length; j++)
                     {
-                        // A quoted value loses its quotes, and a doubled quote inside becomes one.
-                        dr[j] = items[j].Length > 1 && items[j].StartsWith("\"") && items[j].EndsWith("\"") ? items[j].Substring(1, items[j].Length - 2).Replace("\"\"", "\"") : items[j].ToString();
+                        dr[j] = items[j].ToString();
                     }
                     dt.Rows.Add(dr);
                 }

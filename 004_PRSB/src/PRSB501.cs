@@ -819,9 +819,8 @@ namespace PRSB
                 for (int j = 0; j < MainTable.Columns.Count; j++)
                 {
                     arrValues[j] = PRSB_LIB.GetStringValue(dr[j]);
-                    // A value holding a comma or a quote is quoted, its quotes doubled, so that it
-                    // stays one field.
-                    if (arrValues[j].IndexOfAny(new char[] { ',', '"' }) > -1) { arrValues[j] = "\"" + arrValues[j].Replace("\"", "\"\"") + "\""; }
+                    // A value holding a comma or a quote stays one field.
+                    arrValues[j] = PRSB_LIB.SetCsvValue(arrValues[j]);
                 }
                 // Values are joined with commas. Their order follows the SELECT in
                 // GetEmployeeInfo, which matches the column order ReadFile_CSV assigns on import.
@@ -893,7 +892,7 @@ namespace PRSB
                 {
                     // Split on the commas outside double quotes, so a quoted value keeps its
                     // commas. A line must not have more fields than the heading line.
-                    string[] arr = System.Text.RegularExpressions.Regex.Split(line, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
+                    string[] arr = PRSB_LIB.GetCsvValues(line);
                     
                     // The title line is skipped. The next line, the column headings, fixes the
                     // column count and is removed after the loop.
@@ -915,8 +914,7 @@ namespace PRSB
                     DataRow dr = dt.NewRow();
                     for (int i = 0; i < arr.Length; i++)
                     {
-                        // A quoted value loses its quotes, and a doubled quote inside becomes one.
-                        dr[i] = arr[i].Length > 1 && arr[i].StartsWith("\"") && arr[i].EndsWith("\"") ? arr[i].Substring(1, arr[i].Length - 2).Replace("\"\"", "\"") : arr[i].ToString();
+                        dr[i] = arr[i].ToString();
                     }
                     dt.Rows.Add(dr);  
                 }

@@ -199,6 +199,34 @@ namespace PRSB.Library
             string text = GetStringValue(value).ToUpperInvariant();
             return text == "Y" || text == "TRUE";
         }
+
+        /// <summary>
+        /// CSV 匯出欄位：含逗號或雙引號時加上雙引號（內含雙引號重複一次），使其仍為一欄
+        /// </summary>
+        public static string SetCsvValue(string value)
+        {
+            if (value.IndexOfAny(new char[] { ',', '"' }) > -1)
+            {
+                return "\"" + value.Replace("\"", "\"\"") + "\"";
+            }
+            return value;
+        }
+
+        /// <summary>
+        /// CSV 匯入一行：只在雙引號外的逗號分欄，加了雙引號的欄位去掉雙引號（SetCsvValue 的反向）
+        /// </summary>
+        public static string[] GetCsvValues(string line)
+        {
+            string[] values = Regex.Split(line, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
+            for (int i = 0; i < values.Length; i++)
+            {
+                if (values[i].Length > 1 && values[i].StartsWith("\"") && values[i].EndsWith("\""))
+                {
+                    values[i] = values[i].Substring(1, values[i].Length - 2).Replace("\"\"", "\"");
+                }
+            }
+            return values;
+        }
         #endregion
 
         #region 日期
