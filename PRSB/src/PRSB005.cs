@@ -166,7 +166,7 @@ namespace PRSB
         private Button NewMenuButton(string name, string text, int index)
         {
             Button button = new Button();
-            button.BackColor = Color.FromArgb(0xeb, 0xff, 0xff);
+            button.BackColor = Color.FromArgb(235, 255, 255);
             button.Location = new Point(120, 80 + index * 44);
             button.Name = name;
             button.Size = new Size(240, 36);

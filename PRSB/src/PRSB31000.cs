@@ -31,23 +31,23 @@ namespace PRSB
         private void InitializeComponent()
         {
             this.crystalReportViewer1 = new CrystalReportViewer();
-            base.SuspendLayout();
+            this.SuspendLayout();
             this.crystalReportViewer1.Dock = DockStyle.Fill;
             this.crystalReportViewer1.Location = new Point(0, 0);
             this.crystalReportViewer1.Name = "crystalReportViewer1";
-            this.crystalReportViewer1.Size = new Size(0x318, 0x22d);
+            this.crystalReportViewer1.Size = new Size(792, 557);
             this.crystalReportViewer1.TabIndex = 0;
-            base.AutoScaleDimensions = new SizeF(6f, 12f);
-            base.AutoScaleMode = AutoScaleMode.Font;
-            this.BackColor = Color.FromArgb(0xfb, 0xff, 0xff);
-            base.ClientSize = new Size(0x318, 0x22d);
-            base.Controls.Add(this.crystalReportViewer1);
-            base.Name = "PRSB31000";
-            base.StartPosition = FormStartPosition.CenterParent;
+            this.AutoScaleDimensions = new SizeF(6f, 12f);
+            this.AutoScaleMode = AutoScaleMode.Font;
+            this.BackColor = Color.FromArgb(251, 255, 255);
+            this.ClientSize = new Size(792, 557);
+            this.Controls.Add(this.crystalReportViewer1);
+            this.Name = "PRSB31000";
+            this.StartPosition = FormStartPosition.CenterParent;
             this.Text = "列印薪存團體戶存款單預覽";
-            base.WindowState = FormWindowState.Maximized;
-            base.Load += new EventHandler(this.PRSB31000_Load);
-            base.ResumeLayout(false);
+            this.WindowState = FormWindowState.Maximized;
+            this.Load += new EventHandler(this.PRSB31000_Load);
+            this.ResumeLayout(false);
         }
 
         public PRSB31000()
