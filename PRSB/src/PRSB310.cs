@@ -4,7 +4,6 @@ namespace PRSB
     using CrystalDecisions.Shared;
     using PELDERIX.Library.DataAccess;
     using iTextSharp.text.pdf;
-    using PRSB;
     using PRSB.Library;
     using System;
     using System.ComponentModel;
@@ -50,30 +49,30 @@ namespace PRSB
             this.label1 = new Label();
             this.printDialog1 = new PrintDialog();
             this.btnWatermark = new Button();
-            base.SuspendLayout();
+            this.SuspendLayout();
             this.btnExit.Anchor = AnchorStyles.Top;
-            this.btnExit.BackColor = Color.FromArgb(0xeb, 0xff, 0xff);
-            this.btnExit.Location = new Point(0x15c, 0x83);
+            this.btnExit.BackColor = Color.FromArgb(235, 255, 255);
+            this.btnExit.Location = new Point(348, 131);
             this.btnExit.Name = "btnExit";
-            this.btnExit.Size = new Size(0x4b, 0x17);
+            this.btnExit.Size = new Size(75, 23);
             this.btnExit.TabIndex = 15;
             this.btnExit.Text = "離開";
             this.btnExit.UseVisualStyleBackColor = false;
             this.btnExit.Click += new EventHandler(this.Button_Click);
             this.btnPrint.Anchor = AnchorStyles.Top;
-            this.btnPrint.BackColor = Color.FromArgb(0xeb, 0xff, 0xff);
-            this.btnPrint.Location = new Point(0x69, 0x83);
+            this.btnPrint.BackColor = Color.FromArgb(235, 255, 255);
+            this.btnPrint.Location = new Point(105, 131);
             this.btnPrint.Name = "btnPrint";
-            this.btnPrint.Size = new Size(0x4b, 0x17);
+            this.btnPrint.Size = new Size(75, 23);
             this.btnPrint.TabIndex = 14;
             this.btnPrint.Text = "列印";
             this.btnPrint.UseVisualStyleBackColor = false;
             this.btnPrint.Click += new EventHandler(this.Button_Click);
             this.btnPreview.Anchor = AnchorStyles.Top;
-            this.btnPreview.BackColor = Color.FromArgb(0xeb, 0xff, 0xff);
-            this.btnPreview.Location = new Point(0x18, 0x83);
+            this.btnPreview.BackColor = Color.FromArgb(235, 255, 255);
+            this.btnPreview.Location = new Point(24, 131);
             this.btnPreview.Name = "btnPreview";
-            this.btnPreview.Size = new Size(0x4b, 0x17);
+            this.btnPreview.Size = new Size(75, 23);
             this.btnPreview.TabIndex = 13;
             this.btnPreview.Text = "預覽";
             this.btnPreview.UseVisualStyleBackColor = false;
@@ -82,7 +81,7 @@ namespace PRSB
             this.cmbPayDay.ForeColor = Color.Navy;
             this.cmbPayDay.FormattingEnabled = true;
             this.cmbPayDay.ImeMode = ImeMode.Disable;
-            this.cmbPayDay.Location = new Point(0xc6, 0x55);
+            this.cmbPayDay.Location = new Point(198, 85);
             this.cmbPayDay.MaxLength = 7;
             this.cmbPayDay.Name = "cmbPayDay";
             this.cmbPayDay.Size = new Size(80, 20);
@@ -92,60 +91,60 @@ namespace PRSB
             this.label3.Anchor = AnchorStyles.Top;
             this.label3.AutoSize = true;
             this.label3.ForeColor = Color.Navy;
-            this.label3.Location = new Point(0x11c, 90);
+            this.label3.Location = new Point(284, 90);
             this.label3.Name = "label3";
-            this.label3.Size = new Size(0x4f, 0x0c);
+            this.label3.Size = new Size(79, 12);
             this.label3.TabIndex = 11;
             this.label3.Text = "(民國年/月/日)";
             this.label2.Anchor = AnchorStyles.Top;
             this.label2.AutoSize = true;
-            this.label2.Font = new Font("新細明體", 9f, FontStyle.Regular, GraphicsUnit.Point, 0x88);
+            this.label2.Font = new Font("新細明體", 9f, FontStyle.Regular, GraphicsUnit.Point, 136);
             this.label2.ForeColor = Color.Navy;
-            this.label2.Location = new Point(0x4c, 90);
+            this.label2.Location = new Point(76, 90);
             this.label2.Name = "label2";
-            this.label2.Size = new Size(0x7d, 0x0c);
+            this.label2.Size = new Size(125, 12);
             this.label2.TabIndex = 10;
             this.label2.Text = "請輸入薪資轉存日期：";
             this.label2.TextAlign = ContentAlignment.MiddleRight;
             this.label1.Anchor = AnchorStyles.Top;
-            this.label1.Font = new Font("新細明體", 16f, FontStyle.Bold, GraphicsUnit.Point, 0x88);
+            this.label1.Font = new Font("新細明體", 16f, FontStyle.Bold, GraphicsUnit.Point, 136);
             this.label1.ForeColor = Color.Navy;
-            this.label1.Location = new Point(0x31, 0x1b);
+            this.label1.Location = new Point(49, 27);
             this.label1.Name = "label1";
-            this.label1.Size = new Size(350, 0x17);
+            this.label1.Size = new Size(350, 23);
             this.label1.TabIndex = 9;
             this.label1.Text = "列印委託代存薪資總表";
             this.label1.TextAlign = ContentAlignment.MiddleCenter;
             this.btnWatermark.Anchor = AnchorStyles.Top;
-            this.btnWatermark.BackColor = Color.FromArgb(0xeb, 0xff, 0xff);
-            this.btnWatermark.Location = new Point(0xba, 0x83);
+            this.btnWatermark.BackColor = Color.FromArgb(235, 255, 255);
+            this.btnWatermark.Location = new Point(186, 131);
             this.btnWatermark.Name = "btnWatermark";
-            this.btnWatermark.Size = new Size(0x9c, 0x17);
+            this.btnWatermark.Size = new Size(156, 23);
             this.btnWatermark.TabIndex = 20;
             this.btnWatermark.Text = "匯出含浮水印PDF檔";
             this.btnWatermark.UseVisualStyleBackColor = false;
             this.btnWatermark.Click += new EventHandler(this.Button_Click);
-            base.AutoScaleDimensions = new SizeF(6f, 12f);
-            base.AutoScaleMode = AutoScaleMode.Font;
-            this.BackColor = Color.FromArgb(0xfb, 0xff, 0xff);
-            base.ClientSize = new Size(0x1bf, 0xb1);
-            base.Controls.Add(this.btnWatermark);
-            base.Controls.Add(this.btnExit);
-            base.Controls.Add(this.btnPrint);
-            base.Controls.Add(this.btnPreview);
-            base.Controls.Add(this.cmbPayDay);
-            base.Controls.Add(this.label3);
-            base.Controls.Add(this.label2);
-            base.Controls.Add(this.label1);
-            base.FormBorderStyle = FormBorderStyle.Fixed3D;
-            base.Icon = (Icon) resources.GetObject("$this.Icon");
-            base.Name = "PRSB310";
+            this.AutoScaleDimensions = new SizeF(6f, 12f);
+            this.AutoScaleMode = AutoScaleMode.Font;
+            this.BackColor = Color.FromArgb(251, 255, 255);
+            this.ClientSize = new Size(447, 177);
+            this.Controls.Add(this.btnWatermark);
+            this.Controls.Add(this.btnExit);
+            this.Controls.Add(this.btnPrint);
+            this.Controls.Add(this.btnPreview);
+            this.Controls.Add(this.cmbPayDay);
+            this.Controls.Add(this.label3);
+            this.Controls.Add(this.label2);
+            this.Controls.Add(this.label1);
+            this.FormBorderStyle = FormBorderStyle.Fixed3D;
+            this.Icon = (Icon) resources.GetObject("$this.Icon");
+            this.Name = "PRSB310";
             this.Text = "委託代存薪資總表列印作業_P310";
-            base.WindowState = FormWindowState.Maximized;
-            base.Load += new EventHandler(this.PRSB310_Load);
-            base.FormClosed += new FormClosedEventHandler(this.PRSB310_FormClosed);
-            base.ResumeLayout(false);
-            base.PerformLayout();
+            this.WindowState = FormWindowState.Maximized;
+            this.Load += new EventHandler(this.PRSB310_Load);
+            this.FormClosed += new FormClosedEventHandler(this.PRSB310_FormClosed);
+            this.ResumeLayout(false);
+            this.PerformLayout();
         }
 
         public PRSB310()
@@ -208,7 +207,7 @@ namespace PRSB
             DataSet rptData = this.GetRptData(strDate);
             PRSB310R01 report = new PRSB310R01();
             report.SetDataSource(rptData);
-            Stream stream = (Stream) report.ExportToStream(ExportFormatType.PortableDocFormat);
+            Stream stream = report.ExportToStream(ExportFormatType.PortableDocFormat);
             using (PdfReader reader = new PdfReader(stream))
             {
                 SaveFileDialog dialog = new SaveFileDialog {
@@ -220,39 +219,38 @@ namespace PRSB
                 {
                     return;
                 }
-                using (FileStream stream2 = new FileStream(dialog.FileName, FileMode.Create, FileAccess.Write))
+                using (FileStream output = new FileStream(dialog.FileName, FileMode.Create, FileAccess.Write))
                 {
                     // Every output page uses the size and rotation of the first source page.
                     iTextSharp.text.Rectangle pageSizeWithRotation = reader.GetPageSizeWithRotation(1);
                     iTextSharp.text.Document document = new iTextSharp.text.Document(pageSizeWithRotation);
-                    PdfWriter writer = PdfWriter.GetInstance(document, stream2);
-                    string str = this.GetWatermark();
+                    PdfWriter writer = PdfWriter.GetInstance(document, output);
+                    string watermark = this.GetWatermark();
                     document.Open();
                     for (int i = 1; i <= reader.NumberOfPages; i++)
                     {
                         document.NewPage();
                         string name = Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\..\Fonts\kaiu.ttf";
-                        BaseFont font = BaseFont.CreateFont(name, "Identity-H", false);
+                        BaseFont font = BaseFont.CreateFont(name, BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED);
                         PdfImportedPage page = writer.GetImportedPage(reader, i);
                         // The watermark text is written to the under-layer first and the imported
                         // page after it, so the page content paints over the watermark.
                         PdfContentByte directContentUnder = writer.DirectContentUnder;
                         directContentUnder.BeginText();
                         directContentUnder.SetFontAndSize(font, 36f);
-                        directContentUnder.SetRgbColorFill(0x98, 0xfd, 0);
+                        directContentUnder.SetRgbColorFill(152, 253, 0);
                         // There are two diagonal runs, starting at (206,802) and (30,420). Each
                         // character moves 50 right and 58 down, so the 8-character default text in
                         // the first run ends at (556,396).
-                        float[] numArray = new float[] { 206f, 30f };
-                        float[] numArray2 = new float[] { 802f, 420f };
-                        for (int j = 0; j < numArray.Length; j++)
+                        float[] xPositions = new float[] { 206f, 30f };
+                        float[] yPositions = new float[] { 802f, 420f };
+                        for (int j = 0; j < xPositions.Length; j++)
                         {
-                            for (int k = 0; k < str.Length; k++)
+                            for (int k = 0; k < watermark.Length; k++)
                             {
-                                // Alignment 1 centres each character on its point.
-                                directContentUnder.ShowTextAligned(1, str[k].ToString(), numArray[j], numArray2[j], 0f);
-                                numArray[j] += 50f;
-                                numArray2[j] -= 58f;
+                                directContentUnder.ShowTextAligned(PdfContentByte.ALIGN_CENTER, watermark[k].ToString(), xPositions[j], yPositions[j], 0f);
+                                xPositions[j] += 50f;
+                                yPositions[j] -= 58f;
                             }
                         }
                         directContentUnder.EndText();
@@ -297,7 +295,7 @@ namespace PRSB
 
                 case "btnExit":
                     PRSB005.Win310 = false;
-                    base.Close();
+                    this.Close();
                     break;
             }
         }
@@ -319,27 +317,26 @@ namespace PRSB
                 dt.Rows[i]["TELNO"] = PRSB.Library.PRSB_LIB.SetPhoneFormat(dt.Rows[i]["TELNO"].ToString());
                 dt.Rows[i]["FAXNO"] = PRSB.Library.PRSB_LIB.SetPhoneFormat(dt.Rows[i]["FAXNO"].ToString());
             }
-            DataSet set = new DataSet();
-            set.Tables.Add(dt);
+            DataSet rptData = new DataSet();
+            rptData.Tables.Add(dt);
             // Each query gets its own parameter array, so no parameter object is shared between
             // commands.
-            OleDbParameter[] parameterValues = new OleDbParameter[] { new OleDbParameter("@PAYDAY", strDate) };
-            OleDbParameter[] paramArray2 = new OleDbParameter[] { new OleDbParameter("@PAYDAY", strDate) };
+            OleDbParameter[] encodeParams = new OleDbParameter[] { new OleDbParameter("@PAYDAY", strDate) };
+            OleDbParameter[] summaryParams = new OleDbParameter[] { new OleDbParameter("@PAYDAY", strDate) };
             // Appending 'A' makes a null ENCODE count as an empty one, because & treats Null as a
             // zero-length string; without it Max and Min skip nulls and a mix of null and '' would
             // go unnoticed.
             cmdText = "SELECT a.PAYDAY, Max(a.ENCODE & 'A' ) AS MaxENCODE, Min(a.ENCODE & 'A') AS MinENCODE\r\n            FROM MONTHPAY a inner join EMPLOYEE b on a.EMPNO = b.EMPNO WHERE (((a.PAYDAY)=@PAYDAY)) GROUP BY a.PAYDAY";
-            DataTable table2 = rSQL.RunSQL(cmdText, "RptTable3", parameterValues);
+            DataTable encodeTable = rSQL.RunSQL(cmdText, "RptTable3", encodeParams);
             // Max and Min differ only when a pay day has more than one ENCODE value. ENCODE is
             // then cleared for every MONTHPAY row of that day, including deleted or zero-pay rows,
             // so the summary below groups under one code. Printing, previewing or exporting
             // therefore writes to the database.
-            if ((table2.Rows.Count > 0) && (table2.Rows[0]["MaxENCODE"].ToString() != table2.Rows[0]["MinENCODE"].ToString()))
+            if ((encodeTable.Rows.Count > 0) && (encodeTable.Rows[0]["MaxENCODE"].ToString() != encodeTable.Rows[0]["MinENCODE"].ToString()))
             {
                 // This statement is built by concatenation, so single quotes in the date are
                 // doubled.
-                string[] textArray1 = new string[] { "update MONTHPAY set ENCODE = '' where PAYDAY = '", (strDate ?? "").Replace("'", "''"), "'" };
-                rSQL.RunSQL(string.Concat(textArray1));
+                rSQL.RunSQL("update MONTHPAY set ENCODE = '' where PAYDAY = '" + (strDate ?? "").Replace("'", "''") + "'");
             }
             // This query must run after the ENCODE reset, or mixed codes would split one DETAIL
             // group into several rows.
@@ -354,20 +351,20 @@ namespace PRSB
             sb.Append("AND a.NETPAY <> 0 ");
             sb.Append("AND a.DELMARK=FALSE ");
             sb.Append("GROUP BY a.PAYDAY, a.ENCODE, a.DETAIL, a.DETAIL_NAME");
-            DataTable table3 = rSQL.RunSQL(sb.ToString(), "RptTable2", paramArray2);
-            set.Tables.Add(table3);
-            for (int j = 0; j < table3.Rows.Count; j++)
+            DataTable summaryTable = rSQL.RunSQL(sb.ToString(), "RptTable2", summaryParams);
+            rptData.Tables.Add(summaryTable);
+            for (int j = 0; j < summaryTable.Rows.Count; j++)
             {
                 // PAYDAY is reformatted after grouping, so the formatting cannot change the
                 // groups. PAYDAY_BAR is read from its own copy because PAYDAY has already been
                 // changed.
-                table3.Rows[j]["PAYDAY"] = PRSB.Library.PRSB_LIB.SetDateFormat(table3.Rows[j]["PAYDAY"].ToString());
-                table3.Rows[j]["PAYDAY_BAR"] = PRSB.Library.PRSB_LIB.SetDateFormat_Bar(table3.Rows[j]["PAYDAY_BAR"].ToString());
-                table3.Rows[j]["PAY_COUNT_BAR"] = PRSB.Library.PRSB_LIB.SetNum_Bar(table3.Rows[j]["PAY_COUNT"].ToString());
-                table3.Rows[j]["PAY_SUM_BAR"] = PRSB.Library.PRSB_LIB.SetNum_Bar(table3.Rows[j]["PAY_SUM"].ToString());
-                table3.Rows[j]["DETAIL_BAR"] = PRSB.Library.PRSB_LIB.SetNum_Bar(table3.Rows[j]["DETAIL_BAR"].ToString());
+                summaryTable.Rows[j]["PAYDAY"] = PRSB.Library.PRSB_LIB.SetDateFormat(summaryTable.Rows[j]["PAYDAY"].ToString());
+                summaryTable.Rows[j]["PAYDAY_BAR"] = PRSB.Library.PRSB_LIB.SetDateFormat_Bar(summaryTable.Rows[j]["PAYDAY_BAR"].ToString());
+                summaryTable.Rows[j]["PAY_COUNT_BAR"] = PRSB.Library.PRSB_LIB.SetNum_Bar(summaryTable.Rows[j]["PAY_COUNT"].ToString());
+                summaryTable.Rows[j]["PAY_SUM_BAR"] = PRSB.Library.PRSB_LIB.SetNum_Bar(summaryTable.Rows[j]["PAY_SUM"].ToString());
+                summaryTable.Rows[j]["DETAIL_BAR"] = PRSB.Library.PRSB_LIB.SetNum_Bar(summaryTable.Rows[j]["DETAIL_BAR"].ToString());
             }
-            return set;
+            return rptData;
         }
 
         private string GetWatermark()
