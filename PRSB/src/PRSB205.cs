@@ -65,7 +65,7 @@ namespace PRSB
         private void InitializeComponent()
         {
             components = new Container();
-            ComponentResourceManager componentResourceManager = new ComponentResourceManager(typeof(PRSB205));
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(PRSB205));
             label3 = new Label();
             label2 = new Label();
             rbOutput = new RadioButton();
@@ -309,7 +309,7 @@ namespace PRSB
             Controls.Add(txtFileNameI);
             Controls.Add(label1);
             FormBorderStyle = FormBorderStyle.Fixed3D;
-            Icon = (Icon)componentResourceManager.GetObject("$this.Icon");
+            Icon = (Icon)resources.GetObject("$this.Icon");
             Name = "PRSB205";
             Text = "每月薪資資料匯入匯出作業_P205";
             WindowState = FormWindowState.Maximized;
@@ -404,22 +404,22 @@ namespace PRSB
 
         private bool btnSaveClickingByInput1()
         {
-            string str1 = "";
-            string str2 = "";
-            object obj = null;
+            string message = "";
+            string separator = "";
+            object focusTarget = null;
             if (txtFileNameI.Text == "")
             {
-                str1 = str1 + str2 + "檔案位置不可為空白";
-                str2 = "\n";
-                if (obj == null)
+                message = message + separator + "檔案位置不可為空白";
+                separator = "\n";
+                if (focusTarget == null)
                 {
-                    obj = txtFileNameI;
+                    focusTarget = txtFileNameI;
                 }
             }
-            if (str1 != "")
+            if (message != "")
             {
-                PRSB_LIB.ShowMessage(str1);
-                PRSB_LIB.SetFocus(obj);
+                PRSB_LIB.ShowMessage(message);
+                PRSB_LIB.SetFocus(focusTarget);
                 return false;
             }
             return true;
@@ -450,22 +450,22 @@ namespace PRSB
 
         private bool btnSaveClickingByOutput()
         {
-            string str1 = "";
-            string str2 = "";
-            object obj = null;
+            string message = "";
+            string separator = "";
+            object focusTarget = null;
             if (txtFileNameO.Text == "")
             {
-                str1 = str1 + str2 + "檔案位置不可為空白";
-                str2 = "\n";
-                if (obj == null)
+                message = message + separator + "檔案位置不可為空白";
+                separator = "\n";
+                if (focusTarget == null)
                 {
-                    obj = txtFileNameO;
+                    focusTarget = txtFileNameO;
                 }
             }
-            if (str1 != "")
+            if (message != "")
             {
-                PRSB_LIB.ShowMessage(str1);
-                PRSB_LIB.SetFocus(obj);
+                PRSB_LIB.ShowMessage(message);
+                PRSB_LIB.SetFocus(focusTarget);
                 return false;
             }
             return true;
@@ -528,14 +528,7 @@ namespace PRSB
                     // The value packs "ACCTOFF:ACCTNO:EMPNAME" for AcctErr, which splits on ':'
                     // and compares only the first two parts. ListDictionary.Add throws on a
                     // duplicate EMPNO.
-                    EmployeeList.Add(empNo, string.Concat(new string[]
-                    {
-                        acctOff,
-                        ":",
-                        acctNo,
-                        ":",
-                        empName
-                    }));
+                    EmployeeList.Add(empNo, acctOff + ":" + acctNo + ":" + empName);
                 }
                 ArrayList errFormatList = new ArrayList();
                 ArrayList unExistList = new ArrayList();
@@ -568,36 +561,36 @@ namespace PRSB
                     {
                         message += "\n\n無此員工編號：";
                         separator = "";
-                        int num = 0;
-                        while (num < unExistList.Count)
+                        int i = 0;
+                        while (i < unExistList.Count)
                         {
-                            message = message + separator + unExistList[num];
+                            message = message + separator + unExistList[i];
                             separator = "、";
-                            num++;
+                            i++;
                         }
                     }
                     if (errNetPayList.Count != 0)
                     {
                         message += "\n\n以下的員工其「轉存金額」超過8位數，無法匯入：";
                         separator = "";
-                        int num = 0;
-                        while (num < errNetPayList.Count)
+                        int i = 0;
+                        while (i < errNetPayList.Count)
                         {
-                            message = message + separator + errNetPayList[num];
+                            message = message + separator + errNetPayList[i];
                             separator = "、";
-                            num++;
+                            i++;
                         }
                     }
                     if (errTaxList.Count != 0)
                     {
                         message += "\n\n以下的員工其「所得稅額」超過8位數，無法匯入：";
                         separator = "";
-                        int num = 0;
-                        while (num < errTaxList.Count)
+                        int i = 0;
+                        while (i < errTaxList.Count)
                         {
-                            message = message + separator + errTaxList[num];
+                            message = message + separator + errTaxList[i];
                             separator = "、";
-                            num++;
+                            i++;
                         }
                     }
                     if (errOthersList.Count != 0)
@@ -661,8 +654,8 @@ namespace PRSB
         {
             try
             {
-                String DateTime = PRSB_LIB.GetSystemDateTime(SystemDateTimeType.ChineseDate);
-                string FilePath = PRSB_LIB.AddAlash(txtFileNameO.Text) + "SALARY_" + DateTime + ".csv";
+                string systemDateTime = PRSB_LIB.GetSystemDateTime(SystemDateTimeType.ChineseDate);
+                string FilePath = PRSB_LIB.AddAlash(txtFileNameO.Text) + "SALARY_" + systemDateTime + ".csv";
                 if (File.Exists(FilePath) && !PRSB_LIB.ConfirmMessage(MessageBySystem.FileExist))
                 {
                     return;
@@ -680,9 +673,9 @@ namespace PRSB
                     tmpData = GetSampleInfo();
                 }
                 string exportDay = PRSB_LIB.SetDateFormat(PRSB_LIB.GetStringValue(cmbPayDay.Text.Replace("//", "")));
-                string payDay = tmpData.Rows.Count == 0 ? "" : PRSB_LIB.SetDateFormat(PRSB_LIB.GetStringValue(tmpData.Rows[0]["PAYMNTH"]));
+                string payMonth = tmpData.Rows.Count == 0 ? "" : PRSB_LIB.SetDateFormat(PRSB_LIB.GetStringValue(tmpData.Rows[0]["PAYMNTH"]));
 
-                if (WriteFile_CSV(tmpData, FilePath, exportDay, payDay)) //匯出成功、失敗提示訊息
+                if (WriteFile_CSV(tmpData, FilePath, exportDay, payMonth)) //匯出成功、失敗提示訊息
                 {
                     btnSaveClickedByOutput();
                 }
@@ -833,7 +826,7 @@ namespace PRSB
 					new OleDbParameter("@EMPNAME", PRSB_LIB.GetStringValue(MainTable.Rows[i]["EMPNAME"])),
 					new OleDbParameter("@ACCTOFF", PRSB_LIB.GetStringValue(MainTable.Rows[i]["ACCTOFF"])),
 					new OleDbParameter("@ACCTNO", PRSB_LIB.GetStringValue(MainTable.Rows[i]["ACCTNO"])),
-					new OleDbParameter("@ACCTNO", PRSB_LIB.GetIntegerValue(MainTable.Rows[i]["NETPAY"])),
+					new OleDbParameter("@NETPAY", PRSB_LIB.GetIntegerValue(MainTable.Rows[i]["NETPAY"])),
 					new OleDbParameter("@TAX", PRSB_LIB.GetIntegerValue(MainTable.Rows[i]["TAX"])),
 					new OleDbParameter("@OTHERS", PRSB_LIB.GetIntegerValue(MainTable.Rows[i]["OTHERS"]))
 				};
@@ -850,7 +843,7 @@ namespace PRSB
             return true;
         }
 
-        private bool WriteFile_CSV(DataTable MainTable, string strFileName, string strExportDay, string strPayDay)
+        private bool WriteFile_CSV(DataTable MainTable, string strFileName, string strExportDay, string strPayMonth)
         {
             if (MainTable.Rows.Count == 0)
             {
@@ -879,7 +872,7 @@ namespace PRSB
                         if (strValue.Equals("所得年月"))
                         {
                             int index = l + 1;
-                            items[index] = strPayDay;
+                            items[index] = strPayMonth;
                             l = l + 2;
                         }
                     }
@@ -1116,15 +1109,12 @@ namespace PRSB
             {
                 return true;
             }
-            string[] array = val.Split(new char[]
-			{
-				':'
-			});
-            if (array[0] != off)
+            string[] values = val.Split(':');
+            if (values[0] != off)
             {
                 return true;
             }
-            if (array[1] != no)
+            if (values[1] != no)
             {
                 return true;
             }
