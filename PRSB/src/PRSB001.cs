@@ -37,7 +37,6 @@ namespace PRSB
 
         public PRSB001()
         {
-            Screen screen = Screen.PrimaryScreen;
             InitializeComponent();
         }
 
@@ -411,7 +410,7 @@ namespace PRSB
             // label4
             // 
             this.label4.BackColor = Color.Transparent;
-            this.label4.Font = new Font("標楷體", 48F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(136)));
+            this.label4.Font = new Font("標楷體", 48F, FontStyle.Bold, GraphicsUnit.Point, 136);
             this.label4.ForeColor = Color.Teal;
             this.label4.Location = new Point(312, 134);
             this.label4.Name = "label4";

@@ -139,7 +139,7 @@ namespace PRSB
             // 
             // label1
             // 
-            this.label1.Font = new Font("標楷體", 24F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(136)));
+            this.label1.Font = new Font("標楷體", 24F, FontStyle.Bold, GraphicsUnit.Point, 136);
             this.label1.ForeColor = Color.Teal;
             this.label1.Location = new Point(40, 20);
             this.label1.Name = "label1";

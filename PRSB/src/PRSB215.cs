@@ -67,7 +67,7 @@ namespace PRSB
             //             
             this.rbB.Anchor = System.Windows.Forms.AnchorStyles.Top;
             this.rbB.AutoSize = true;
-            this.rbB.Font = new System.Drawing.Font("新細明體", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
+            this.rbB.Font = new System.Drawing.Font("新細明體", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 136);
             this.rbB.ForeColor = System.Drawing.Color.Navy;
             this.rbB.Location = new System.Drawing.Point(29, 182);
             this.rbB.Name = "rbB";
@@ -82,7 +82,7 @@ namespace PRSB
             // 
             this.rbA.Anchor = System.Windows.Forms.AnchorStyles.Top;
             this.rbA.AutoSize = true;
-            this.rbA.Font = new System.Drawing.Font("新細明體", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
+            this.rbA.Font = new System.Drawing.Font("新細明體", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 136);
             this.rbA.ForeColor = System.Drawing.Color.Navy;
             this.rbA.Location = new System.Drawing.Point(29, 132);
             this.rbA.Name = "rbA";
@@ -105,7 +105,7 @@ namespace PRSB
             // btnBrowse
             // 
             this.btnBrowse.Anchor = System.Windows.Forms.AnchorStyles.Top;
-            this.btnBrowse.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(235)))), ((int)(((byte)(255)))), ((int)(((byte)(255)))));
+            this.btnBrowse.BackColor = System.Drawing.Color.FromArgb(235, 255, 255);
             this.btnBrowse.Location = new System.Drawing.Point(483, 178);
             this.btnBrowse.Name = "btnBrowse";
             this.btnBrowse.Size = new System.Drawing.Size(40, 23);
@@ -117,7 +117,7 @@ namespace PRSB
             // label2
             // 
             this.label2.Anchor = System.Windows.Forms.AnchorStyles.Top;
-            this.label2.Font = new System.Drawing.Font("新細明體", 16F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
+            this.label2.Font = new System.Drawing.Font("新細明體", 16F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 136);
             this.label2.ForeColor = System.Drawing.Color.Navy;
             this.label2.Location = new System.Drawing.Point(0, 27);
             this.label2.Name = "label2";
@@ -129,7 +129,7 @@ namespace PRSB
             // btnExit
             // 
             this.btnExit.Anchor = System.Windows.Forms.AnchorStyles.Top;
-            this.btnExit.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(235)))), ((int)(((byte)(255)))), ((int)(((byte)(255)))));
+            this.btnExit.BackColor = System.Drawing.Color.FromArgb(235, 255, 255);
             this.btnExit.Location = new System.Drawing.Point(287, 245);
             this.btnExit.Name = "btnExit";
             this.btnExit.Size = new System.Drawing.Size(75, 23);
@@ -141,7 +141,7 @@ namespace PRSB
             // btnSave
             // 
             this.btnSave.Anchor = System.Windows.Forms.AnchorStyles.Top;
-            this.btnSave.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(235)))), ((int)(((byte)(255)))), ((int)(((byte)(255)))));
+            this.btnSave.BackColor = System.Drawing.Color.FromArgb(235, 255, 255);
             this.btnSave.Location = new System.Drawing.Point(206, 245);
             this.btnSave.Name = "btnSave";
             this.btnSave.Size = new System.Drawing.Size(75, 23);
@@ -168,7 +168,7 @@ namespace PRSB
             // 
             this.label1.Anchor = System.Windows.Forms.AnchorStyles.Top;
             this.label1.AutoSize = true;
-            this.label1.Font = new System.Drawing.Font("新細明體", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
+            this.label1.Font = new System.Drawing.Font("新細明體", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 136);
             this.label1.ForeColor = System.Drawing.Color.Navy;
             this.label1.Location = new System.Drawing.Point(27, 90);
             this.label1.Name = "label1";
@@ -185,7 +185,7 @@ namespace PRSB
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(251)))), ((int)(((byte)(255)))), ((int)(((byte)(255)))));
+            this.BackColor = System.Drawing.Color.FromArgb(251, 255, 255);
             this.ClientSize = new System.Drawing.Size(550, 292);
             this.Controls.Add(this.rbB);
             this.Controls.Add(this.rbA);
@@ -447,7 +447,7 @@ namespace PRSB
             string strEncode = PRSB_LIB.GetEncode(MainTable);
             string strSql = "UPDATE [MONTHPAY] SET ENCODE=@ENCODE WHERE PAYDAY=@PAYDAY ";
             OleDbParameter[] myParams ={
-										   new OleDbParameter("@ENCODE", (object)strEncode),
+										   new OleDbParameter("@ENCODE", strEncode),
 										   new OleDbParameter("@PAYDAY", cmbPayDay.Text.Replace("\\",""))
 									   };
             DataAccessBase ObjDb = new DataAccessBase();
