@@ -122,7 +122,7 @@ namespace PRSB
             // btnExit
             // 
             this.btnExit.Anchor = System.Windows.Forms.AnchorStyles.Top;
-            this.btnExit.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(235)))), ((int)(((byte)(255)))), ((int)(((byte)(255)))));
+            this.btnExit.BackColor = System.Drawing.Color.FromArgb(235, 255, 255);
             this.btnExit.Location = new System.Drawing.Point(279, 396);
             this.btnExit.Name = "btnExit";
             this.btnExit.Size = new System.Drawing.Size(75, 23);
@@ -134,7 +134,7 @@ namespace PRSB
             // btnSave
             // 
             this.btnSave.Anchor = System.Windows.Forms.AnchorStyles.Top;
-            this.btnSave.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(235)))), ((int)(((byte)(255)))), ((int)(((byte)(255)))));
+            this.btnSave.BackColor = System.Drawing.Color.FromArgb(235, 255, 255);
             this.btnSave.Location = new System.Drawing.Point(198, 396);
             this.btnSave.Name = "btnSave";
             this.btnSave.Size = new System.Drawing.Size(75, 23);
@@ -146,7 +146,7 @@ namespace PRSB
             // btnBrowseO
             // 
             this.btnBrowseO.Anchor = System.Windows.Forms.AnchorStyles.Top;
-            this.btnBrowseO.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(235)))), ((int)(((byte)(255)))), ((int)(((byte)(255)))));
+            this.btnBrowseO.BackColor = System.Drawing.Color.FromArgb(235, 255, 255);
             this.btnBrowseO.Location = new System.Drawing.Point(481, 348);
             this.btnBrowseO.Name = "btnBrowseO";
             this.btnBrowseO.Size = new System.Drawing.Size(40, 23);
@@ -158,7 +158,7 @@ namespace PRSB
             // btnBrowseI
             // 
             this.btnBrowseI.Anchor = System.Windows.Forms.AnchorStyles.Top;
-            this.btnBrowseI.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(235)))), ((int)(((byte)(255)))), ((int)(((byte)(255)))));
+            this.btnBrowseI.BackColor = System.Drawing.Color.FromArgb(235, 255, 255);
             this.btnBrowseI.Location = new System.Drawing.Point(481, 119);
             this.btnBrowseI.Name = "btnBrowseI";
             this.btnBrowseI.Size = new System.Drawing.Size(40, 23);
@@ -216,7 +216,7 @@ namespace PRSB
             // label1
             // 
             this.label1.Anchor = System.Windows.Forms.AnchorStyles.Top;
-            this.label1.Font = new System.Drawing.Font("新細明體", 16F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
+            this.label1.Font = new System.Drawing.Font("新細明體", 16F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 136);
             this.label1.ForeColor = System.Drawing.Color.Navy;
             this.label1.Location = new System.Drawing.Point(0, 27);
             this.label1.Name = "label1";
@@ -282,7 +282,7 @@ namespace PRSB
             // 
             this.lbHoldOn2.Anchor = System.Windows.Forms.AnchorStyles.Top;
             this.lbHoldOn2.AutoSize = true;
-            this.lbHoldOn2.Font = new System.Drawing.Font("新細明體", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
+            this.lbHoldOn2.Font = new System.Drawing.Font("新細明體", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 136);
             this.lbHoldOn2.ForeColor = System.Drawing.Color.Red;
             this.lbHoldOn2.Location = new System.Drawing.Point(286, 280);
             this.lbHoldOn2.Name = "lbHoldOn2";
@@ -295,7 +295,7 @@ namespace PRSB
             // 
             this.lbHoldOn1.Anchor = System.Windows.Forms.AnchorStyles.Top;
             this.lbHoldOn1.AutoSize = true;
-            this.lbHoldOn1.Font = new System.Drawing.Font("新細明體", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
+            this.lbHoldOn1.Font = new System.Drawing.Font("新細明體", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 136);
             this.lbHoldOn1.ForeColor = System.Drawing.Color.Red;
             this.lbHoldOn1.Location = new System.Drawing.Point(161, 280);
             this.lbHoldOn1.Name = "lbHoldOn1";
@@ -334,7 +334,7 @@ namespace PRSB
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(251)))), ((int)(((byte)(255)))), ((int)(((byte)(255)))));
+            this.BackColor = System.Drawing.Color.FromArgb(251, 255, 255);
             this.ClientSize = new System.Drawing.Size(550, 471);
             this.Controls.Add(this.cmbExpFormat);
             this.Controls.Add(this.label4);
@@ -506,11 +506,11 @@ namespace PRSB
         private bool btnSaveClickingByInput()
         {
             string alert = "" ;
-            string huge = "";
+            string separator = "";
             object ctrlFirst = null;
-            // huge is the separator between messages, empty before the first one. ctrlFirst keeps
+            // separator goes between messages, empty before the first one. ctrlFirst keeps
             // the first failing control so it gets the focus.
-            if (this.txtFileNameI.Text == "") { alert += huge + "檔案位置不可為空白"; huge = "\n"; if(ctrlFirst==null){ctrlFirst=this.txtFileNameI;} }
+            if (this.txtFileNameI.Text == "") { alert += separator + "檔案位置不可為空白"; separator = "\n"; if(ctrlFirst==null){ctrlFirst=this.txtFileNameI;} }
             
             if (alert != "") { 
                 PRSB_LIB.ShowMessage(alert); 
@@ -529,9 +529,9 @@ namespace PRSB
         private bool btnSaveClickingByOutput()
         {
             string alert = "";
-            string huge = "";
+            string separator = "";
             object ctrlFirst = null;
-            if (this.txtFileNameO.Text == "") { alert += huge + "檔案位置不可為空白"; huge = "\n"; if(ctrlFirst==null){ctrlFirst=this.txtFileNameO;} }
+            if (this.txtFileNameO.Text == "") { alert += separator + "檔案位置不可為空白"; separator = "\n"; if(ctrlFirst==null){ctrlFirst=this.txtFileNameO;} }
             
             if (alert != "")
             {
@@ -840,9 +840,9 @@ namespace PRSB
         /// </summary>
         private DataTable ReadFile(string strFileName)
         {
-            string strConn = "System.Data.OleDb";
-            string strCommdText = String.Format(PRSB_LIB.GetConnExcel(), strFileName, "HDR=Yes;IMEX=1");
-            DataAccessBase da = new DataAccessBase(strConn, strCommdText);
+            string strProvider = "System.Data.OleDb";
+            string strConnectString = String.Format(PRSB_LIB.GetConnExcel(), strFileName, "HDR=Yes;IMEX=1");
+            DataAccessBase da = new DataAccessBase(strProvider, strConnectString);
            
             // With HDR=Yes the sheet's first row supplies the column names: the first column is
             // headed 員工基本資料, and the others, having no heading, get the OLE DB default names F2 to
