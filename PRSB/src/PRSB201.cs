@@ -849,7 +849,7 @@ namespace PRSB
 		{
 			DataTable dtResult=new DataTable();
 			//取出上個月為薪資資料
-			ListDictionary ldRetirementData=this.GetLastPayDayData(strLastPayDay);
+			ListDictionary ldLastPayDayData=this.GetLastPayDayData(strLastPayDay);
 
 			string strCmd="SELECT @PAYDAY AS PAYDAY, A.EMPNO, @PAYMNTH AS PAYMNTH, A.ACCTOFF, A.ACCTNO, '0' AS NETPAY, '0' AS TAX, '0' AS OTHERS ";
             strCmd += "FROM EMPLOYEE AS A ";
@@ -873,9 +873,9 @@ namespace PRSB
 				for(int i=0; i<dtResult.Rows.Count; i++)
 				{
 					string strEmpNo=PRSB_LIB.GetStringValue(dtResult.Rows[i]["EMPNO"]);
-					if(ldRetirementData.Contains(strEmpNo))
+					if(ldLastPayDayData.Contains(strEmpNo))
 					{
-						string strValues=ldRetirementData[strEmpNo].ToString();
+						string strValues=ldLastPayDayData[strEmpNo].ToString();
 						// The order net pay, tax, others must match the packing in
 						// GetLastPayDayData. Each value is split on '-', so no amount may itself
 						// contain '-'.
@@ -899,7 +899,7 @@ namespace PRSB
 		private DataTable GetMonthPayTableByMulti(string strSelectedDate, string strPayMnth, string strLastPayDay)
 		{
 			//取出上個月為薪資資料
-			ListDictionary ldRetirementData=this.GetLastPayDayData(strLastPayDay);
+			ListDictionary ldLastPayDayData=this.GetLastPayDayData(strLastPayDay);
 
 			string strCmd="SELECT @PAYDAY AS PAYDAY, A.EMPNO, @PAYMNTH AS PAYMNTH, A.ACCTOFF, A.ACCTNO, '0' AS NETPAY, '0' AS TAX, '0' AS OTHERS ";
             strCmd += "FROM EMPLOYEE AS A ";
@@ -920,9 +920,9 @@ namespace PRSB
 			for(int i=0; i<dtResult.Rows.Count; i++)
 			{
 				string strEmpNo=PRSB_LIB.GetStringValue(dtResult.Rows[i]["EMPNO"]);
-				if(ldRetirementData.Contains(strEmpNo))
+				if(ldLastPayDayData.Contains(strEmpNo))
 				{
-					string strValues=ldRetirementData[strEmpNo].ToString();
+					string strValues=ldLastPayDayData[strEmpNo].ToString();
 					string[] strValue=strValues.Split('-');
 					dtResult.Rows[i]["NETPAY"]=strValue[0];
 					dtResult.Rows[i]["TAX"]=strValue[1];

@@ -105,7 +105,7 @@ namespace PRSB
 						//新增欄位
 						AddCodingField();
 						AddWatermarkField();				
-						AlertTelNoLength();
+						AlterTelNoLength();
 						AddDetailField();
 						AddDetail_NAMEField();
 
@@ -565,7 +565,7 @@ namespace PRSB
 		}
 
 		//改變company 的 TELNO 的欄位長度
-		private void AlertTelNoLength()
+		private void AlterTelNoLength()
 		{
 			string strSQLTemp;
 			DataAccessBase tempDbClass=new DataAccessBase();
