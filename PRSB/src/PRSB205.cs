@@ -50,7 +50,7 @@ namespace PRSB
         private int TOTAL_COUNT;
         private bool ISRUNNING;
         private DataTable MainTable;
-        private DataTable EmployeTable;
+        private DataTable EmployeeTable;
         private Thread thread;
 
         protected override void Dispose(bool disposing)
@@ -485,7 +485,7 @@ namespace PRSB
             string defaultVal = ((dateTime.Year - 1911).ToString().PadLeft(3, '0') + dateTime.Month.ToString().PadLeft(2, '0'));
             LastMonth = GetPayMonth(defaultVal);
             ImportFilePath = txtFileNameI.Text;
-            EmployeTable = GetSampleInfo();
+            EmployeeTable = GetSampleInfo();
             MainTable = null;
             Cursor = Cursors.WaitCursor;
             // An empty answer means the income-month prompt was cancelled, and no file is read.
@@ -519,12 +519,12 @@ namespace PRSB
             {
                 ListDictionary EmployeeList = new ListDictionary();
                 int j;
-                for (j = 0; j < EmployeTable.Rows.Count; j++)
+                for (j = 0; j < EmployeeTable.Rows.Count; j++)
                 {
-                    string empNo = PRSB_LIB.GetStringValue(EmployeTable.Rows[j]["EMPNO"]);
-                    string empName = PRSB_LIB.GetStringValue(EmployeTable.Rows[j]["EMPNAME"]);
-                    string acctOff = PRSB_LIB.GetStringValue(EmployeTable.Rows[j]["ACCTOFF"]);
-                    string acctNo = PRSB_LIB.GetStringValue(EmployeTable.Rows[j]["ACCTNO"]);
+                    string empNo = PRSB_LIB.GetStringValue(EmployeeTable.Rows[j]["EMPNO"]);
+                    string empName = PRSB_LIB.GetStringValue(EmployeeTable.Rows[j]["EMPNAME"]);
+                    string acctOff = PRSB_LIB.GetStringValue(EmployeeTable.Rows[j]["ACCTOFF"]);
+                    string acctNo = PRSB_LIB.GetStringValue(EmployeeTable.Rows[j]["ACCTNO"]);
                     // The value packs "ACCTOFF:ACCTNO:EMPNAME" for AcctErr, which splits on ':'
                     // and compares only the first two parts. ListDictionary.Add throws on a
                     // duplicate EMPNO.
@@ -619,7 +619,7 @@ namespace PRSB
                 string systemDateTime = PRSB_LIB.GetSystemDateTime(SystemDateTimeType.ChineseDate);
                 // The file name depends only on the system date, so a second export on the same
                 // day targets the same file and asks before overwriting.
-                string filePath = PRSB_LIB.AddAlash(txtFileNameO.Text) + "SALARY_" + systemDateTime + ".xls";
+                string filePath = PRSB_LIB.AddSlash(txtFileNameO.Text) + "SALARY_" + systemDateTime + ".xls";
                 if (File.Exists(filePath) && !PRSB_LIB.ConfirmMessage(MessageBySystem.FileExist))
                 {
                     return;
@@ -655,7 +655,7 @@ namespace PRSB
             try
             {
                 string systemDateTime = PRSB_LIB.GetSystemDateTime(SystemDateTimeType.ChineseDate);
-                string FilePath = PRSB_LIB.AddAlash(txtFileNameO.Text) + "SALARY_" + systemDateTime + ".csv";
+                string FilePath = PRSB_LIB.AddSlash(txtFileNameO.Text) + "SALARY_" + systemDateTime + ".csv";
                 if (File.Exists(FilePath) && !PRSB_LIB.ConfirmMessage(MessageBySystem.FileExist))
                 {
                     return;

@@ -401,7 +401,7 @@ namespace PRSB
         {
             try
             {
-                string strFileName = PRSB_LIB.AddAlash(txtFileName.Text) + "PSBP-PAY-NEW";
+                string strFileName = PRSB_LIB.AddSlash(txtFileName.Text) + "PSBP-PAY-NEW";
                 if (File.Exists(strFileName))
                 {
                     if (!PRSB_LIB.ConfirmMessage(MessageBySystem.FileExist))
@@ -510,7 +510,7 @@ namespace PRSB
 
             DataTable dt = ObjDb.RunSQL(strSql, "Table1", myParams);
 
-            DataTable ExportTable = PRSB_LIB.InititalPayTable();
+            DataTable ExportTable = PRSB_LIB.InitialPayTable();
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 DataRow DetailRow = ExportTable.NewRow();

@@ -623,7 +623,7 @@ namespace PRSB
             try
             {
                 string filedate = PRSB_LIB.GetSystemDateTime(SystemDateTimeType.ChineseDate);
-                string strFileName = PRSB_LIB.AddAlash(this.txtFileNameO.Text) + "EMPLOYEE_" + filedate + ".xls";
+                string strFileName = PRSB_LIB.AddSlash(this.txtFileNameO.Text) + "EMPLOYEE_" + filedate + ".xls";
                 
                 // The name is built from the system date, so a second export on the same day hits
                 // the same file and asks first.
@@ -660,7 +660,7 @@ namespace PRSB
             try
             {
                 string filedate = PRSB_LIB.GetSystemDateTime(SystemDateTimeType.ChineseDate);
-                string strFileName = PRSB_LIB.AddAlash(this.txtFileNameO.Text) + "EMPLOYEE_" + filedate + ".csv";
+                string strFileName = PRSB_LIB.AddSlash(this.txtFileNameO.Text) + "EMPLOYEE_" + filedate + ".csv";
 
                 if (System.IO.File.Exists(strFileName))
                 {

@@ -36,7 +36,7 @@ namespace PRSB.Tests
         [Fact]
         public void EncodeChangesWithAnyRecord()
         {
-            DataTable table = PRSB_LIB.InititalPayTable();
+            DataTable table = PRSB_LIB.InitialPayTable();
             table.Rows.Add("033", "0001234", "      ", "01234567", "1150105", "0007001", "0000011", "A123456789", "0000010000", "   ", "            ");
             table.Rows.Add("033", "0001234", "      ", "01234567", "1150105", "0007001", "0000012", "B123456789", "0000020000", "   ", "            ");
             string code = PRSB_LIB.GetEncode(table);

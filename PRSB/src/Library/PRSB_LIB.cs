@@ -416,7 +416,7 @@ namespace PRSB.Library
         /// <summary>
         /// 媒體檔記錄欄位（皆為字串，依檔案中的順序，合計 80 字元）
         /// </summary>
-        public static DataTable InititalPayTable()
+        public static DataTable InitialPayTable()
         {
             DataTable dt = new DataTable("PayTable");
             foreach (string name in new string[] { "CARDNO", "OFFNO", "SPACE1", "GIRONO", "PAYDAY", "ACCTOFF", "ACCTNO", "IDNO", "NETPAY", "DETAIL", "SPACE2" })
@@ -611,7 +611,7 @@ namespace PRSB.Library
         /// <summary>
         /// 資料夾路徑結尾補上目錄分隔字元
         /// </summary>
-        public static string AddAlash(string folder)
+        public static string AddSlash(string folder)
         {
             if (string.IsNullOrEmpty(folder) || folder.EndsWith("\\") || folder.EndsWith("/"))
             {
